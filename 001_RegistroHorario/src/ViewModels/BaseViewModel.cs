@@ -3,8 +3,13 @@ using System.Runtime.CompilerServices;
 
 namespace RegistroHorario.ViewModels;
 
-public class BaseViewModel : INotifyPropertyChanged
+public partial class BaseViewModel : INotifyPropertyChanged
 {
+    /// <summary>
+    /// Static and mutable. A change applies to every view model.
+    /// </summary>
+    public static int ReferenceHeigth = 750;
+
     public event PropertyChangedEventHandler PropertyChanged;
 
     /// <summary>
