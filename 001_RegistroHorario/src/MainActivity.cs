@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Locations;
 using Android.OS;
 using Android.Provider;
 using Microsoft.Maui;
@@ -12,7 +11,7 @@ using Uri = Android.Net.Uri;
 
 namespace RegistroHorario;
 
-[Activity(Theme = "@style/Maui.SplashTheme", MainLauncher = true,  LaunchMode = LaunchMode.SingleTop,
+[Activity(Theme = "@style/Maui.SplashTheme", LaunchMode = LaunchMode.SingleTop,
 	ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges =   ConfigChanges.ScreenSize
 	                                                                         | ConfigChanges.Orientation
 	                                                                         | ConfigChanges.UiMode

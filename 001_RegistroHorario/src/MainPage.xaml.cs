@@ -1,7 +1,6 @@
 using RegistroHorario.Data;
 using System;
 using RegistroHorario.Conexion;
-using RegistroHorario.Enumerations;
 using RegistroHorario.Converters;
 using RegistroHorario.Helpers;
 using RegistroHorario.Models;
@@ -11,7 +10,6 @@ using System.ComponentModel;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using Microcharts;
 using Newtonsoft.Json;
 using RegistroHorario.Jobs;
 using RegistroHorario.Resx;

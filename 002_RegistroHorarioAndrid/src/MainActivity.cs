@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Widget;
 using RegistroHorario.Helpers;
 using Microsoft.Maui.Storage;
-using Firebase.Messaging;
 using Firebase;
 using AndroidX.AppCompat.App;
 using Android.Graphics;
@@ -13,7 +12,6 @@ using Colors = Microsoft.Maui.Graphics.Colors;
 using Color = Microsoft.Maui.Graphics.Color;
 using Android.Runtime;
 using RegistroHorario;
-using Android.Gms.Extensions;
 
 namespace RegistroHorario.Andrid
 {
@@ -22,7 +20,7 @@ namespace RegistroHorario.Andrid
     /// arrives through OnNewIntent rather than a fresh OnCreate.
     /// </summary>
     [Activity(Theme = "@style/MainTheme", MainLauncher = true, LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize)]
-    public class MainActivity : MauiAppCompatActivity
+    public class MainActivity : RegistroHorario.MainActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)
         {

@@ -1,18 +1,14 @@
 using Android;
-using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Alerts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Configuration.UserSecrets;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Plugin.LocalNotification;
 using RegistroHorario.Andrid.NativeImplementations;
 using RegistroHorario.Andrid.Services;
 using RegistroHorario.Helpers;
 using RegistroHorario.ViewModels;
 using RegistroHorario.Views;
 using Shiny;
-using Firebase.Messaging;
 
 namespace RegistroHorario.Andrid;
 

@@ -1,4 +1,3 @@
-using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using RegistroHorario.Helpers;
 using System;

@@ -38,11 +38,11 @@ namespace RegistroHorario.Conexion
 
         /// <summary>
         /// Every request goes to the address returned here, so changing it moves all traffic at
-        /// once.
+        /// once. It is the "UrlWS" setting, by default the release address.
         /// </summary>
         public static string sUrlconst()
         {
-            return sUrlrelease;
+            return Preferences.Get("UrlWS", sUrlrelease);
         }
 
         private static HttpClient Client => _client.Value;

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+using RegistroHorario.Models;
 
 namespace RegistroHorario.Converters
 {
@@ -84,5 +85,83 @@ namespace RegistroHorario.Converters
             // Simplemente devolvemos null.
             return null;
         }
+    }
+
+    public class NegateBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => !(bool)value;
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => !(bool)value;
+    }
+
+    public class RegistroTipoToString : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => ((RegistroTipo)value).ToFriendlyString();
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// FontAwesome Solid glyphs: play for a start, pause, circle-play for the end of a pause, stop for the end.
+    /// </summary>
+    public class RegistroTipoToGlyph : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            switch ((RegistroTipo)value)
+            {
+                case RegistroTipo.Inicio: return "\uf04b";
+                case RegistroTipo.InicioPausa: return "\uf04c";
+                case RegistroTipo.FinPausa: return "\uf144";
+                case RegistroTipo.Fin: return "\uf04d";
+                default: return "";
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// The colours of the Start, Pause, Continue and Stop buttons on the config page.
+    /// </summary>
+    public class RegistroToColor : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            switch ((RegistroTipo)value)
+            {
+                case RegistroTipo.Inicio: return Colors.Green;
+                case RegistroTipo.Fin: return Colors.Red;
+                default: return Colors.Blue;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A record's time as HH:mm:ss, with " +N" when it falls N days after OriginDate (as Log.FinString).
+    /// </summary>
+    public class RegistroDateToString : BindableObject, IValueConverter
+    {
+        public static readonly BindableProperty OriginDateProperty =
+            BindableProperty.Create(nameof(OriginDate), typeof(DateTime?), typeof(RegistroDateToString));
+
+        public DateTime? OriginDate
+        {
+            get { return (DateTime?)GetValue(OriginDateProperty); }
+            set { SetValue(OriginDateProperty, value); }
+        }
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            var fecha = (DateTime)value;
+            string s = fecha.ToString("HH\\:mm\\:ss");
+            if (OriginDate != null && fecha.Date > OriginDate.Value.Date)
+                s += string.Format(" +{0}", (fecha.Date - OriginDate.Value.Date).Days);
+            return s;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 }

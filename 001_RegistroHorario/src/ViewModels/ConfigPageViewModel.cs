@@ -2,7 +2,6 @@ using System.Windows.Input;
 using System.Collections.Generic;
 using RegistroHorario.Resx;
 using Microsoft.Maui.Controls;
-using CalroTo.Encoder;
 using RegistroHorario.Helpers;
 using Microsoft.Maui.Devices;
 using RegistroHorario.Conexion;

@@ -8,7 +8,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using RegistroHorario.Data;
 using RegistroHorario.Models;
-using RegistroHorario.Utilities;
 using RegistroHorario.Views;
 
 namespace RegistroHorario.ViewModels

@@ -2,7 +2,6 @@ using System.Windows.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.FirebasePushNotifications;
 using System.Timers;
-using Mopups.Services;
 using RegistroHorario.Models;
 using RegistroHorario.Data;
 using RegistroHorario.Views.Dialogs;
@@ -14,13 +13,9 @@ using System.Linq;
 using Microsoft.Extensions.Configuration;
 using static System.Environment;
 using SkiaSharp;
-using Shiny.Hosting;
 using RegistroHorario.Helpers;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core.Platform;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
-using CommunityToolkit.Maui.Extensions;
 using System.Collections.Generic;
 using Microsoft.Maui.Controls.Shapes;
 
@@ -903,8 +898,8 @@ public class MainPageViewModel : BaseViewModel
 
     /// <summary>
     /// Toggles between Working and Paused. Pausing asks for a reason, unless the call comes from a
-    /// shortcut, and then for confirmation; resuming only confirms. The record type is Pause when
-    /// pausing and Inicio when resuming.
+    /// shortcut, and then for confirmation; resuming only confirms. The record type is InicioPausa when
+    /// pausing and FinPausa when resuming.
     /// </summary>
     private async Task PauseJornadaAsync(GlyphButton sender = null, bool fromShortcut = false)
     {
@@ -1013,7 +1008,7 @@ public class MainPageViewModel : BaseViewModel
                         location.NamePause = AppSettings.ActividadSeleccionada.Nombre;
                     }
 
-                    await SaveStateAsync(wasPaused ? RegistroTipo.Inicio : RegistroTipo.Pause, location);
+                    await SaveStateAsync(wasPaused ? RegistroTipo.FinPausa : RegistroTipo.InicioPausa, location);
 
 
                     Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>

@@ -6,7 +6,6 @@ using RegistroHorario.Models;
 using Microsoft.Maui.ApplicationModel;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Plugin.FirebasePushNotifications;
 using Microsoft.Maui.Controls;
 using System.Net.Http.Json;
 using static Microsoft.Maui.ApplicationModel.Permissions;

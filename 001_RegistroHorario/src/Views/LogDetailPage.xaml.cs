@@ -6,9 +6,9 @@ using Microsoft.Maui.Controls;
 using RegistroHorario;
 using RegistroHorario.Models;
 using RegistroHorario.Conexion;
-using Resx = RegistroHorario.Resx.AppResources;
 
 namespace RegistroHorario.Views;
+using Resx = RegistroHorario.Resx.AppResources; // inside the namespace, so it is found before namespace RegistroHorario.Resx
 
 public partial class LogDetailPage : ContentPage
 {

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Views;
 
 namespace RegistroHorario.Views;
 

@@ -1,4 +1,3 @@
-using Plugin.LocalNotification.AndroidOption;
 using RegistroHorario.Helpers;
 using Android.App;
 using Android.Content;
@@ -7,12 +6,9 @@ using MimeTypes;
 using Android.OS;
 using Java.IO;
 using Environment = System.Environment;
-using Android.Graphics.Drawables;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
-using static Android.Widget.ImageView;
 using Microsoft.Maui.ApplicationModel;
-using AndroidX.Core.Content.PM;
 using Android.Graphics;
 
 namespace RegistroHorario.Andrid.Services

@@ -1,4 +1,3 @@
-using FontAwesome;
 using RegistroHorario.Converters;
 using RegistroHorario.Models;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using FontAwesome;
 
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Media;

@@ -1,0 +1,12 @@
+using Android.App;
+using Android.Runtime;
+
+namespace RegistroHorario.Andrid;
+
+[Application]
+public class MainApplication : MauiApplication
+{
+    public MainApplication(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership) { }
+
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}
