@@ -9,7 +9,7 @@ namespace RegistroHorario.Tests
         [Fact]
         public void WithoutSessionTheLoginPageShowsTheDevicePin()
         {
-            var phone = Phone.Boot(new PhoneOptions { DataDir = Directory.CreateTempSubdirectory("phone-").FullName });
+            using var phone = Phone.Boot(new PhoneOptions { DataDir = Directory.CreateTempSubdirectory("phone-").FullName });
             var screen = phone.Screen();
             Assert.StartsWith("=== LoginPage", screen);
             Assert.Contains(File.ReadAllText(Path.Combine(phone.DataDir, "android_id")), screen);
@@ -18,7 +18,7 @@ namespace RegistroHorario.Tests
         [Fact]
         public void WithSessionTheHistoryTabsOpenOnTheClock()
         {
-            var phone = Phone.Boot(new PhoneOptions
+            using var phone = Phone.Boot(new PhoneOptions
             {
                 DataDir = Directory.CreateTempSubdirectory("phone-").FullName,
                 Setup = () => AppSettings.SaveProfile(new Profile { Sesion = "s1", UserId = 11, EmpresaId = 6, Empresa = "GLOBEX", Usuario = "Berta" }),
