@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
@@ -33,8 +30,7 @@ namespace RegistroHorario.Tests
               { "id": 8, "name": "UMBRELLA", "status": "trialEnded", "users": [ { "id": 13, "name": "Elena", "serial": "SERIAL-TRIAL" } ] } ] }
             """;
 
-        readonly string dir = Directory.CreateTempSubdirectory("server-").FullName;
-        readonly Process server;
+        readonly StandIns standIns = new(Data);
         readonly (IPreferences, ISecureStorage, IServiceProvider) before = (Preferences.Default, SecureStorage.Default, App.Services);
 
         public ServerFixture()
@@ -43,29 +39,12 @@ namespace RegistroHorario.Tests
                 new ServiceCollection().AddSingleton<ISecureStorageService, NoLegacyStorage>().BuildServiceProvider());
             typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
-
-            File.WriteAllText(Path.Combine(dir, "data.json"), Data);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var dll = typeof(ServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerDll").Value;
-            server = Process.Start("dotnet", [dll, "--data", Path.Combine(dir, "data.json"), "--port", port.ToString()]);
-            Preferences.Set("UrlWS", $"http://127.0.0.1:{port}/ws");
-
-            using var probe = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { probe.GetAsync($"http://127.0.0.1:{port}/storage/none").Wait(); return; }
-                catch (AggregateException) { Thread.Sleep(200); }
-            }
+            Preferences.Set("UrlWS", standIns.Ws);
         }
 
         public void Dispose()
         {
-            server.Kill();
-            server.WaitForExit();
-            Directory.Delete(dir, true);
+            standIns.Dispose();
             Install(before.Item1, before.Item2, before.Item3);
         }
 
