@@ -343,6 +343,7 @@ namespace RegistroHorario
                     }
                     // Records are sent only when the user chose Sync in the alert above.
                     if (userResponse) await SyncJob.syncPostWS(lista);
+                    ((MainPageViewModel)BindingContext).RegisterPending = AppSettings.AnyRegisterPending;
                }
           }
      }

@@ -52,9 +52,11 @@ namespace RegistroHorario.Andrid
 
         protected override void OnNewIntent(Intent intent)
         {
-            // The incoming intent is not stored with SetIntent, so OnResume still reads the intent
-            // that first started the activity.
             base.OnNewIntent(intent);
+            Intent = intent;
+            // MAUI leaves app links to the activity: a VIEW intent's URI goes to App.OnAppLinkRequestReceived.
+            if (intent.Action == Intent.ActionView && intent.Data != null)
+                Microsoft.Maui.Controls.Application.Current?.SendOnAppLinkRequestReceived(new System.Uri(intent.Data.ToString()));
         }
 
         protected override void OnResume()
@@ -73,6 +75,7 @@ namespace RegistroHorario.Andrid
                 // same state again.
                 intent.RemoveExtra("changeState");
                 Preferences.Set(AppSettings.ChangeState, state);
+                MessagingCenter.Send(Microsoft.Maui.Controls.Application.Current, AppSettings.ChangeState);
 
             }
         }

@@ -8,7 +8,7 @@ using Microsoft.Maui.Handlers;
 
 namespace RegistroHorario.Device;
 
-sealed class PlainElementHandler() : ElementHandler<IElement, object>(new PropertyMapper<IElement>())
+sealed class PlainElementHandler(PropertyMapper<IElement> mapper = null) : ElementHandler<IElement, object>(mapper ?? new PropertyMapper<IElement>())
 {
     protected override object CreatePlatformElement() => new();
 }

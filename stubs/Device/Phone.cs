@@ -70,6 +70,7 @@ public sealed class Phone : IDisposable
     public void Scan(string text) => Do(nameof(Scan), text);
     public void Push(string topic, IDictionary<string, string> data) => Do(nameof(Push), topic, data);
     public void Intent(IDictionary<string, string> extras) => Do(nameof(Intent), extras);
+    public void Link(string uri) => Do(nameof(Link), uri);
     public void Jobs() => Do(nameof(Jobs));
     public void Location(double latitude, double longitude) => Do(nameof(Location), latitude, longitude);
     public void Offline() => Do(nameof(Offline));

@@ -32,9 +32,11 @@ public sealed partial class PhoneCore
     public PhoneCore(string server, string storage, string dataDir, string headAssembly, string[] setup)
     {
         DataDir = Directory.CreateDirectory(System.IO.Path.GetFullPath(dataDir)).FullName;
-        // .NET for Android puts HOME (MyDocuments) in the app's files folder, LocalApplicationData below it.
+        // .NET for Android puts HOME (MyDocuments) in the app's files folder, LocalApplicationData below it
+        // (.NET on Linux reads MyDocuments from XDG_DOCUMENTS_DIR).
         var home = Directory.CreateDirectory(Path.Combine(DataDir, "files")).FullName;
-        environment = [Environment.GetEnvironmentVariable("HOME"), Environment.GetEnvironmentVariable("XDG_DATA_HOME")];
+        environment = [Environment.GetEnvironmentVariable("HOME"), Environment.GetEnvironmentVariable("XDG_DATA_HOME"), Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR")];
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", home);
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(home, ".local", "share")).FullName);
         AndroidHost.DataDir = DataDir;
@@ -87,7 +89,8 @@ public sealed partial class PhoneCore
     void CreateWindow()
     {
         window = (Window)application.Application.CreateWindow(new ActivationState(context));
-        Handle(window, new PlainElementHandler());
+        // As Android's window handler does, a new root page gets its platform view at once (alerts on it show).
+        Handle(window, new PlainElementHandler(new PropertyMapper<IElement> { [nameof(IWindow.Content)] = (_, _) => Attach() }));
         Attach();
         ((IWindow)window).Created();
         ((IWindow)window).Activated();
@@ -170,6 +173,7 @@ public sealed partial class PhoneCore
         Ui.Stop();
         Environment.SetEnvironmentVariable("HOME", environment[0]);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", environment[1]);
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", environment[2]);
     }
 
     public void Answer(string text) => Run(() =>
@@ -201,12 +205,21 @@ public sealed partial class PhoneCore
         activity.PerformResume();
     });
 
+    /// <summary>The user follows a link Android hands to the app: a VIEW intent with the URI to the running singleTop activity.</summary>
+    public void Link(string uri) => Run(() =>
+    {
+        var activity = AndroidHost.CurrentActivity;
+        activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView) { Data = Android.Net.Uri.Parse(uri) });
+        activity.PerformResume();
+    });
+
     /// <summary>The OS runs every registered background job.</summary>
     public void Jobs() => Run(() =>
     {
         var manager = Services.GetRequiredService<Shiny.Jobs.IJobManager>();
         Note("jobs: " + string.Join(", ", manager.GetJobs().Select(j => j.Identifier)));
-        manager.RunAll();
+        // As the OS logs it, a job that fails is told.
+        manager.RunAll().ContinueWith(t => Note("jobs failed: " + t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
     });
 
     public void Location(double latitude, double longitude) => Run(() => Fix = (latitude, longitude));

@@ -6,7 +6,7 @@ using RegistroHorario.Device;
 
 const string Help = """
 tap N | type N TEXT | toggle N | answer TEXT | tab NAME | back | scan TEXT | push TOPIC key=value ... (key="a b")
-intent key=value ... | jobs | location LAT LON | offline | online | deny PERMISSION | pick PATH | wait | quit
+intent key=value ... | link URI | jobs | location LAT LON | offline | online | deny PERMISSION | pick PATH | wait | quit
 """;
 
 var options = new PhoneOptions();
@@ -48,6 +48,7 @@ while ((line = Console.ReadLine()) != null)
             case "scan": phone.Scan(rest); break;
             case "push": phone.Push(words[1], Pairs()); break;
             case "intent": phone.Intent(Pairs()); break;
+            case "link": phone.Link(rest); break;
             case "jobs": phone.Jobs(); break;
             case "location": phone.Location(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)); break;
             case "offline": phone.Offline(); break;

@@ -163,6 +163,7 @@ public sealed partial class PhoneCore
         DrawingView d => $"signature pad: {d.Lines?.Count ?? 0} strokes (tap draws one)",
         Microcharts.Maui.ChartView c => "chart: " + string.Join(", ", c.Chart?.Entries.Select(x => $"{x.Label}={x.Value}") ?? []),
         Camera.MAUI.CameraView => "camera (show it a code with: scan TEXT)",
+        Microsoft.Maui.Controls.Shapes.Shape x => $"{x.GetType().Name.ToLowerInvariant()}: {x.BackgroundColor?.ToArgbHex()}",
         _ => null,
     };
 

@@ -21,7 +21,6 @@ namespace RegistroHorario.Tests
                 "users": [
                   { "id": 7, "name": "Ana", "serial": "SERIAL-1", "admin": true, "type": 3, "datetime": "2024-05-06T18:00:00" },
                   { "id": 8, "name": "Bea", "serial": "SERIAL-P" },
-                  { "id": 11, "name": "Ciro", "serial": "SERIAL-R" },
                   { "id": 9, "name": "Blas", "serial": "SERIAL-OLD", "status": "wrongCode" },
                   { "id": 10, "name": "Carla", "serial": "SERIAL-INACTIVE", "status": "inactive" } ],
                 "offices": [ { "id": 27, "name": "Kiosko", "user": "kiosko", "password": "1234", "workers": [

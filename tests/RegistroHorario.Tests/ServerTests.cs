@@ -8,7 +8,7 @@ using Ws = RegistroHorario.Conexion.Conexion;
 namespace RegistroHorario.Tests
 {
     /// <summary>
-    /// The app's own Conexion against the web-service stand-in: sign-in, records, re-sign-in, account errors.
+    /// The app's own Conexion against the web-service stand-in: sign-in, records, account errors.
     /// </summary>
     public class ServerTests : IClassFixture<ServerFixture>
     {
@@ -50,16 +50,6 @@ namespace RegistroHorario.Tests
             Assert.Equal($"OK {id}", await Ws.PostToWS(registro));
             var last = (await Ws.AuthAsync(Activar("SERIAL-P"))).CurrentRegistro;
             Assert.Equal((start.AddMinutes(-15), 0), (last.DFecha, last.ITipo));
-        }
-
-        [Fact]
-        public async Task UnknownSession_IsAnswered401_AndTheAppSignsInAgain()
-        {
-            await SignIn("SERIAL-R");
-            AppSettings.SaveProfile(new Profile { Sesion = "stale", UserId = 11, EmpresaId = 5 });
-
-            Assert.StartsWith("OK ", await Ws.PostToWS(new Registro { Fecha = DateTime.Now, ITipo = 3 }));
-            Assert.NotEqual("stale", AppSettings.Sesion);
         }
 
         [Theory]

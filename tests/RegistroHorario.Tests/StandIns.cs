@@ -15,7 +15,8 @@ namespace RegistroHorario.Tests
         public string Dir { get; } = Directory.CreateTempSubdirectory("server-").FullName;
         public string Ws { get; }
         public string Storage { get; }
-        readonly Process server;
+        readonly string[] args;
+        Process server;
 
         public StandIns(string data)
         {
@@ -25,16 +26,29 @@ namespace RegistroHorario.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var dll = typeof(StandIns).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerDll").Value;
-            server = Process.Start("dotnet", [dll, "--data", Path.Combine(Dir, "data.json"), "--port", port.ToString()]);
+            args = [dll, "--data", Path.Combine(Dir, "data.json"), "--port", port.ToString()];
             Ws = $"http://127.0.0.1:{port}/ws";
             Storage = $"http://127.0.0.1:{port}/storage";
+            Start();
+        }
 
+        void Start()
+        {
+            server = Process.Start("dotnet", args);
             using var probe = new HttpClient();
             for (var i = 0; i < 100; i++)
             {
                 try { probe.GetAsync($"{Storage}/none").Wait(); return; }
                 catch (AggregateException) { Thread.Sleep(200); }
             }
+        }
+
+        /// <summary>The server restarts: it keeps its files and forgets the sessions it issued.</summary>
+        public void Restart()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Start();
         }
 
         /// <summary>The records the server holds (its records file), as JSON text.</summary>

@@ -82,13 +82,13 @@ namespace RegistroHorario.ViewModels
                 MainThread.BeginInvokeOnMainThread(() => { IsBusy = true; });
 
                 UpdateWeekRange();
-                // From Monday to Saturday this puts start on the current Monday. On Thursday, for
-                // example, (4 - 1) = 3 days back.
-                int DayWeek = (int)DateTime.Now.DayOfWeek - 1;
+                // This puts start on the current Monday. On Thursday, for example, (4 + 6) % 7 = 3
+                // days back; on Sunday 6.
+                int DayWeek = ((int)DateTime.Now.DayOfWeek + 6) % 7;
                 var start = DateTime.Now.AddDays(-DayWeek);
                 var end = start.AddDays(5);
 
-                var registros = await DBManager.Shared.GetRegistrosAsync();
+                var registros = await DBManager.Shared.GetRegistrosAsync(false);
                 var registrosSemana = registros
                     .Where(r => r.Fecha.Date >= start.Date && r.Fecha.Date <= end.Date)
                     .GroupBy(r => r.Fecha.Date)
@@ -189,9 +189,9 @@ namespace RegistroHorario.ViewModels
         private void UpdateWeekRange()
         {
             var today = DateTime.Today;
-            // From Monday to Saturday this yields Monday to Sunday of the current week. On
-            // Wednesday the 10th, for example, it gives the 8th to the 14th.
-            var firstDayOfWeek = today.AddDays(-(int)today.DayOfWeek + 1);
+            // This yields Monday to Sunday of the current week. On Wednesday the 10th, for
+            // example, it gives the 8th to the 14th.
+            var firstDayOfWeek = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             var lastDayOfWeek = firstDayOfWeek.AddDays(6);
 
             CurrentWeekRange = $"{firstDayOfWeek:dd.MM.yyyy} - {lastDayOfWeek:dd.MM.yyyy}";
@@ -203,7 +203,7 @@ namespace RegistroHorario.ViewModels
                 MainThread.BeginInvokeOnMainThread(() => { IsBusy = true; });
 
                 // The cutoff is today - 7, inclusive, so eight calendar dates are covered.
-                var registros = (await DBManager.Shared.GetRegistrosAsync())
+                var registros = (await DBManager.Shared.GetRegistrosAsync(false))
                                 .Where(r => r.Fecha.Date >= DateTime.Today.AddDays(-7));
 
                 List<Log> logs = new List<Log>();

@@ -15,8 +15,7 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
         set
         {
             empresa = value;
-            // A null property name raises change notification for every bound property.
-            OnPropertyChanged(null);
+            OnPropertyChanged();
         }
     }
     public string Serial
@@ -25,7 +24,7 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
         set
         {
             serial = value;
-            OnPropertyChanged(null);
+            OnPropertyChanged();
         }
     }
     private string empresa;
@@ -47,7 +46,7 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
     public Task<bool> GetDataConfirmationAsync(INavigation navigation)
     {
         TaskCompletationSource = new TaskCompletionSource<bool>();
-        navigation.PushAsync(this);
+        Mopups.Services.MopupService.Instance.PushAsync(this);
         return TaskCompletationSource.Task;
     }
 
@@ -147,7 +146,7 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
         // SetResult throws if the source is already completed, so a second completion must not
         // reach here.
         TaskCompletationSource?.SetResult(result);
-        Navigation.PopAsync();
+        Mopups.Services.MopupService.Instance.PopAsync();
     }
 
     public bool CanClose { get; set; }
