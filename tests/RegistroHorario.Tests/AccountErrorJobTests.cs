@@ -1,4 +1,5 @@
 using RegistroHorario.Device;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {
@@ -13,20 +14,6 @@ namespace RegistroHorario.Tests
                 "users": [ { "id": 7, "name": "Ana", "serial": "S-7", "admin": true }, { "id": 8, "name": "Bea", "serial": "S-8", "datetime": "2024-05-06T18:00:00" } ],
                 "offices": [ { "id": 27, "name": "Kiosko", "user": "kiosko", "password": "1234", "workers": [ { "id": 456, "name": "Luis", "device": 100123 } ] } ] } ] }
             """;
-
-        internal static void Tap(Phone phone, string text) => phone.Tap(ScreenText.Number(phone.Screen(), text));
-
-        /// <summary>The login form as a user fills it: company, serial (and password for a kiosk), then the terms.</summary>
-        internal static void Activate(Phone phone, string company, string serial, string password = null)
-        {
-            Tap(phone, "Activar mediante Serial");
-            if (password != null) phone.Toggle(ScreenText.Number(phone.Screen(), "switch"));
-            phone.Type(ScreenText.Number(phone.Screen(), "entry"), company);
-            phone.Type(ScreenText.Number(phone.Screen(), "entry", 1), serial);
-            if (password != null) phone.Type(ScreenText.Number(phone.Screen(), "entry", 2), password);
-            Tap(phone, "Activar por serial");
-            Tap(phone, "Aceptar");
-        }
 
         internal static void ClockIn(Phone phone)
         {

@@ -3,6 +3,7 @@ using Plugin.FirebasePushNotifications;
 using RegistroHorario.Data;
 using RegistroHorario.Device;
 using RegistroHorario.Models;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {
@@ -18,19 +19,6 @@ namespace RegistroHorario.Tests
               { "id": 6, "name": "GLOBEX", "users": [ { "id": 11, "name": "Berta", "serial": "SERIAL-2" } ] } ] }
             """;
 
-        /// <summary>Fills the login form (the office switch on when a password is given), sends it and accepts the terms.</summary>
-        internal static void ActivateBySerial(Phone phone, string company, string serial, string password = null)
-        {
-            phone.Tap(ScreenText.Number(phone.Screen(), "Activar mediante Serial"));
-            if (password != null) phone.Toggle(ScreenText.Number(phone.Screen(), "switch"));
-            var screen = phone.Screen();
-            phone.Type(ScreenText.Number(screen, "entry"), company);
-            phone.Type(ScreenText.Number(screen, "entry", 1), serial);
-            if (password != null) phone.Type(ScreenText.Number(screen, "entry", 2), password);
-            phone.Tap(ScreenText.Number(screen, "Activar por serial"));
-            phone.Tap(ScreenText.Number(phone.Screen(), "Aceptar"));
-        }
-
         static string State() => $"{AppSettings.Sesion != null} {AppSettings.UserId} {AppSettings.IsModeOffice} {AppSettings.ReceiveNotification} {AppSettings.EmpresaId}";
         static string Topics() => string.Join(",", CrossFirebasePushNotification.Current.SubscribedTopics);
 
@@ -39,7 +27,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivateBySerial(phone, "ACME", "SERIAL-1");
+            Activate(phone, "ACME", "SERIAL-1");
             Assert.Contains("tabs: [Jornada] | Semana | Historial | Configuración", phone.Screen());
             Assert.Contains("¡Hola, Ana!", phone.Screen());
             Assert.Equal("True 7 False False 5", phone.InApp(State));
@@ -53,7 +41,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivateBySerial(phone, "ACME", "SERIAL-9");
+            Activate(phone, "ACME", "SERIAL-9");
             Assert.StartsWith("=== LoginPage", phone.Screen());
             Assert.Contains("alert: Error de activación / Compruebe sus credenciales", phone.Screen());
             Assert.Equal("False 0 False False 0", phone.InApp(State));
@@ -82,7 +70,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivateBySerial(phone, "ACME", "kiosko", password);
+            Activate(phone, "ACME", "kiosko", password);
             Assert.Contains(shown, phone.Screen());
             Assert.Equal(state, phone.InApp(State));
             Assert.Equal(users, phone.InApp(() => string.Join(",", Task.Run(() => DBManager.Shared.GetUsersAsync()).Result.Select(u => u.IdUsuario))));
@@ -93,7 +81,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivateBySerial(phone, "ACME", "**5");
+            Activate(phone, "ACME", "**5");
             Assert.StartsWith("=== NotificationsPage ===\n 1. label: ACME", phone.Screen());
             Assert.Equal("False 0 False True 5", phone.InApp(State));
             Assert.Equal($"wta_5_{File.ReadAllText(Path.Combine(phone.DataDir, "android_id"))}", phone.InApp(Topics));

@@ -1,6 +1,7 @@
 using RegistroHorario.Device;
 using RegistroHorario.Models;
 using static RegistroHorario.Tests.AccountErrorJobTests;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {

@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using RegistroHorario.Data;
 using RegistroHorario.Device;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {
@@ -19,8 +20,6 @@ namespace RegistroHorario.Tests
                 "users": [ { "id": 14, "name": "Hugo", "serial": "SERIAL-5", "datetime": "2024-05-06T18:00:00" } ] } ] }
             """;
 
-        internal static void Tap(Phone phone, string text) => phone.Tap(ScreenText.Number(phone.Screen(), text));
-
         internal static JsonArray Records(StandIns s) => JsonNode.Parse(s.Records()).AsArray();
 
         /// <summary>The clock's times on screen: worked, entry, pause, exit.</summary>
@@ -37,15 +36,15 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, "ACME", "SERIAL-1");
+            Activate(phone, "ACME", "SERIAL-1");
             Tap(phone, "Iniciar");
             phone.Answer("Continuar");
             Thread.Sleep(1200);
             Tap(phone, "Pausa");
             phone.Answer("Médico");
             phone.Answer("Continuar");
-            Thread.Sleep(1200);
             var paused = Times(phone.Screen());
+            for (var i = 0; i < 50 && paused[2] is "--:--" or "00:00:00"; i++, Thread.Sleep(100)) paused = Times(phone.Screen());
             Tap(phone, "Continuar");
             phone.Answer("Continuar");
             Thread.Sleep(1200);
@@ -71,7 +70,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, company, serial);
+            Activate(phone, company, serial);
             phone.Location(40.4, -3.7);
             Tap(phone, "Iniciar");
             Tap(phone, attachment == "Foto" ? "icon [f030]" : "signature pad");
@@ -88,7 +87,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, "HOOLI", "SERIAL-5");
+            Activate(phone, "HOOLI", "SERIAL-5");
             Tap(phone, "Iniciar");
             Assert.Contains("sheet: No se ha podido obtener la ubicación", phone.Screen());
             phone.Answer("Cancelar");
@@ -103,7 +102,7 @@ namespace RegistroHorario.Tests
             string dir;
             using (var phone = s.Boot())
             {
-                ActivationJobTests.ActivateBySerial(phone, "ACME", "SERIAL-1");
+                Activate(phone, "ACME", "SERIAL-1");
                 Tap(phone, "Iniciar");
                 phone.Answer("Continuar");
                 Thread.Sleep(1500);
@@ -113,7 +112,7 @@ namespace RegistroHorario.Tests
                 dir = phone.DataDir;
             }
             using var again = s.Boot(dataDir: dir);
-            Thread.Sleep(1100);
+            for (var i = 0; i < 50 && Times(again.Screen())[2] == "--:--"; i++) Thread.Sleep(100);
             var r = Records(s);
             var screen = again.Screen();
             var times = Times(screen);
@@ -128,7 +127,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, "ACME", "SERIAL-1");
+            Activate(phone, "ACME", "SERIAL-1");
             phone.Offline();
             Tap(phone, "Iniciar");
             phone.Answer("Continuar");
@@ -150,7 +149,7 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, "ACME", "SERIAL-1");
+            Activate(phone, "ACME", "SERIAL-1");
             foreach (var change in new[] { "play", "pause", "resume", "stop" })
             {
                 phone.Intent(new Dictionary<string, string> { ["changeState"] = change });

@@ -2,6 +2,7 @@ using RegistroHorario.Data;
 using RegistroHorario.Models;
 using SkiaSharp;
 using static RegistroHorario.Tests.AccountErrorJobTests;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {

@@ -19,14 +19,7 @@ namespace RegistroHorario.Tests
         internal static Phone Activate(StandIns s, bool office = false)
         {
             var phone = s.Boot();
-            phone.Tap(ScreenText.Number(phone.Screen(), "Activar mediante Serial"));
-            if (office) phone.Toggle(ScreenText.Number(phone.Screen(), "switch"));
-            var screen = phone.Screen();
-            phone.Type(ScreenText.Number(screen, "entry"), "ACME");
-            phone.Type(ScreenText.Number(screen, "entry", 1), office ? "kiosko" : "S-10");
-            if (office) phone.Type(ScreenText.Number(screen, "entry", 2), "1234");
-            phone.Tap(ScreenText.Number(screen, "Activar por serial"));
-            phone.Tap(ScreenText.Number(phone.Screen(), "Aceptar"));
+            ScreenText.Activate(phone, "ACME", office ? "kiosko" : "S-10", office ? "1234" : null);
             return phone;
         }
 

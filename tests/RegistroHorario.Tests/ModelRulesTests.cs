@@ -18,7 +18,7 @@ namespace RegistroHorario.Tests
 
         // Preferences throw on plain net10.0 until an implementation is installed.
         static ModelRulesTests() => typeof(Preferences).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new object[] { new MemoryPreferences() });
+            .Invoke(null, new object[] { new ServerFixture.MemoryPreferences() });
 
         static Parameters[] Params(string weekdays) => new[] { new Parameters("startH", "08:30"), new Parameters("endH", "17:00"),
             new Parameters("totalH", "07:45"), new Parameters("weekdays", weekdays), new Parameters("notifs", "t") };
@@ -119,17 +119,6 @@ namespace RegistroHorario.Tests
             AppSettings.SaveProfile(null);
             Assert.True(string.IsNullOrEmpty(AppSettings.Sesion));
             Assert.Equal((0, false, true), (AppSettings.EmpresaId, AppSettings.IsAdmin, AppSettings.IsModeOffice));
-        }
-
-        class MemoryPreferences : IPreferences
-        {
-            readonly Dictionary<(string, string), object> values = new();
-
-            public bool ContainsKey(string key, string sharedName) => values.ContainsKey((sharedName, key));
-            public void Remove(string key, string sharedName) => values.Remove((sharedName, key));
-            public void Clear(string sharedName) { foreach (var k in values.Keys.Where(k => k.Item1 == sharedName).ToList()) values.Remove(k); }
-            public void Set<T>(string key, T value, string sharedName) => values[(sharedName, key)] = value;
-            public T Get<T>(string key, T defaultValue, string sharedName) => values.TryGetValue((sharedName, key), out var v) && v != null ? (T)v : defaultValue;
         }
     }
 }

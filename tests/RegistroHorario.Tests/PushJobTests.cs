@@ -1,5 +1,6 @@
 using RegistroHorario.Device;
 using static RegistroHorario.Tests.AccountErrorJobTests;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {

@@ -1,4 +1,5 @@
 using static RegistroHorario.Tests.AccountErrorJobTests;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {

@@ -54,7 +54,7 @@ namespace RegistroHorario.Tests
             typeof(App).GetProperty(nameof(App.Services)).SetValue(null, services);
         }
 
-        class MemoryPreferences : IPreferences
+        internal class MemoryPreferences : IPreferences
         {
             readonly Dictionary<(string, string), object> values = new();
             public bool ContainsKey(string key, string sharedName) => values.ContainsKey((sharedName, key));

@@ -1,6 +1,7 @@
 using RegistroHorario.Data;
 using RegistroHorario.Device;
 using RegistroHorario.Models;
+using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {
@@ -41,7 +42,7 @@ namespace RegistroHorario.Tests
             string dir, session;
             using (var phone = s.Boot())
             {
-                ActivationJobTests.ActivateBySerial(phone, "GLOBEX", "SERIAL-2");
+                Activate(phone, "GLOBEX", "SERIAL-2");
                 session = phone.InApp(() => AppSettings.Sesion);
                 phone.InApp(() => Task.Run(() => DBManager.Shared.InsertAsync(new Registro { Fecha = new DateTime(2024, 5, 7, 9, 0, 0), RTipo = RegistroTipo.Inicio, ITipo = 0, Pin = AppSettings.Pin })).Wait());
                 dir = phone.DataDir;

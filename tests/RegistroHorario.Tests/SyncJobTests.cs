@@ -1,3 +1,4 @@
+using static RegistroHorario.Tests.ScreenText;
 namespace RegistroHorario.Tests
 {
     /// <summary>The background jobs the OS runs: the sync (attachments to storage, records to the server) and the notifications job.</summary>
@@ -8,12 +9,12 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(ClockJobTests.Data);
             using var phone = s.Boot();
-            ActivationJobTests.ActivateBySerial(phone, "HOOLI", "SERIAL-5");
+            Activate(phone, "HOOLI", "SERIAL-5");
             phone.Location(40.4, -3.7);
             phone.Offline();
-            ClockJobTests.Tap(phone, "Iniciar");
-            ClockJobTests.Tap(phone, "signature pad");
-            ClockJobTests.Tap(phone, "Continuar");
+            Tap(phone, "Iniciar");
+            Tap(phone, "signature pad");
+            Tap(phone, "Continuar");
             var signature = phone.InApp(() => Directory.GetFiles(AppSettings.DocumentsFolder, "firma_*.png").Single());
             Assert.Empty(ClockJobTests.Records(s));
 

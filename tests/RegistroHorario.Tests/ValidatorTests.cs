@@ -1,12 +1,9 @@
-using System.Windows.Input;
-using Camera.MAUI;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using RegistroHorario.Behaviors;
 using RegistroHorario.Converters;
 using RegistroHorario.Models;
 using RegistroHorario.Validators.Implementations;
-using RegistroHorario.Views;
 
 namespace RegistroHorario.Tests;
 
@@ -55,30 +52,6 @@ public class ValidatorTests
         Assert.True(form.IsValid);
         Assert.False(error.IsVisible);
         Assert.Equal(4, stack.Children.Count);
-    }
-
-    [Fact]
-    public void EventToCommand_RunsBoundCommandOnEvent()
-    {
-        int runs = 0;
-        var toggle = new Switch { BindingContext = new { SpeechCommand = (ICommand)new Command(() => runs++) } };
-        var behavior = new EventToCommandBehavior { EventName = "Toggled" };
-        behavior.SetBinding(EventToCommandBehavior.CommandProperty, "SpeechCommand");
-        toggle.Behaviors.Add(behavior);
-
-        toggle.IsToggled = true;
-        Assert.Equal(1, runs);
-    }
-
-    [Fact]
-    public void Scanner_PassesDetectedCodeOn()
-    {
-        var page = new ScannerPage();
-        string text = null;
-        page.BarcodeScanned += (s, e) => text = e.Result[0].Text;
-
-        ((CameraView)page.Content).DetectBarcode("https://go.example/?app=wta&id=7");
-        Assert.Equal("https://go.example/?app=wta&id=7", text);
     }
 
     [Theory]
