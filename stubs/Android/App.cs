@@ -73,7 +73,6 @@ namespace Android.App
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         public void PerformBackPressed() => OnBackPressed();
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-        public void PerformRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) => OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
         public void StartActivityForResult(Intent intent, int requestCode) => AndroidHost.OnActivityStarted(this, intent, requestCode);
 

@@ -124,14 +124,11 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
-    /// <summary>The phone's web view cookies, by URL.</summary>
+    /// <summary>The phone's web view cookies: it shows no web pages, so it holds none.</summary>
     public sealed class CookieManager
     {
-        readonly Dictionary<string, List<string>> cookies = new();
         public static CookieManager Instance { get; } = new();
-        public void SetCookie(string url, string value) { lock (cookies) (cookies.TryGetValue(url, out var l) ? l : cookies[url] = new()).Add(value); }
-        public string GetCookie(string url) { lock (cookies) return cookies.TryGetValue(url, out var l) ? string.Join("; ", l) : null; }
-        public void RemoveAllCookie() { lock (cookies) cookies.Clear(); }
+        public void RemoveAllCookie() { }
     }
 
     /// <summary>The web view's storage (local storage, databases) under the app's data.</summary>

@@ -77,7 +77,7 @@ sealed class PhoneServices(IServiceProvider inner, UiThread ui, List<Dialog> dia
         return result.Task;
     }
 
-    static string Pick(IReadOnlyList<string> choices, string text) =>
+    internal static string Pick(IReadOnlyList<string> choices, string text) =>
         choices.FirstOrDefault(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase))
         ?? (int.TryParse(text, out int n) && n >= 1 && n <= choices.Count ? choices[n - 1] : null);
 

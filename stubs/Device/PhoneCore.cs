@@ -200,18 +200,18 @@ public sealed partial class PhoneCore
     {
         var intent = new Android.Content.Intent();
         foreach (var (k, v) in extras) intent.PutExtra(k, v);
-        var activity = AndroidHost.CurrentActivity;
-        activity.PerformNewIntent(intent);
-        activity.PerformResume();
+        NewIntent(intent);
     });
 
     /// <summary>The user follows a link Android hands to the app: a VIEW intent with the URI to the running singleTop activity.</summary>
-    public void Link(string uri) => Run(() =>
+    public void Link(string uri) => Run(() => NewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView) { Data = Android.Net.Uri.Parse(uri) }));
+
+    static void NewIntent(Intent intent)
     {
         var activity = AndroidHost.CurrentActivity;
-        activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView) { Data = Android.Net.Uri.Parse(uri) });
+        activity.PerformNewIntent(intent);
         activity.PerformResume();
-    });
+    }
 
     /// <summary>The OS runs every registered background job.</summary>
     public void Jobs() => Run(() =>

@@ -230,8 +230,7 @@ public sealed partial class PhoneCore
             Kind = kind, Title = title, Choices = choices.ToList(),
             Answer = t =>
             {
-                var c = choices.FirstOrDefault(x => string.Equals(x, t, StringComparison.OrdinalIgnoreCase))
-                    ?? (int.TryParse(t, out int i) && i >= 1 && i <= choices.Count ? choices[i - 1] : null);
+                var c = PhoneServices.Pick(choices.ToList(), t);
                 if (c == null) return false;
                 lock (dialogs) dialogs.Remove(dialog);
                 chosen(c);

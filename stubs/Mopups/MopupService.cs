@@ -8,8 +8,6 @@ namespace Mopups.Interfaces
 	public interface IPopupNavigation
 	{
 		IReadOnlyList<PopupPage> PopupStack { get; }
-		event EventHandler<PopupPage> Pushed;
-		event EventHandler<PopupPage> Popped;
 		Task PushAsync(PopupPage page, bool animate = true);
 		Task PopAsync(bool animate = true);
 		Task RemovePageAsync(PopupPage page, bool animate = true);
@@ -26,9 +24,6 @@ namespace Mopups.Services
 
 		public IReadOnlyList<PopupPage> PopupStack { get { lock (stack) return stack.ToList(); } }
 
-		public event EventHandler<PopupPage> Pushed;
-		public event EventHandler<PopupPage> Popped;
-
 		public Task PushAsync(PopupPage page, bool animate = true)
 		{
 			lock (stack)
@@ -38,7 +33,6 @@ namespace Mopups.Services
 			}
 			// The window is the popup's parent so that its DisplayAlert reaches the window.
 			page.Parent = Application.Current?.Windows.FirstOrDefault();
-			Pushed?.Invoke(this, page);
 			return Task.CompletedTask;
 		}
 
@@ -54,7 +48,6 @@ namespace Mopups.Services
 			lock (stack)
 				if (!stack.Remove(page)) throw new InvalidOperationException("The page has not been pushed.");
 			page.Parent = null;
-			Popped?.Invoke(this, page);
 			return Task.CompletedTask;
 		}
 	}
