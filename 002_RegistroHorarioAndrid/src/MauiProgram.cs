@@ -54,6 +54,7 @@ public class MauiProgram
 
         builder.Services.AddSingleton<IFile, FileImplementation>();
         builder.Services.AddSingleton<ISecureStorageService, SecureStorageServiceAndroid>();
+        DependencyService.Register<IWidgetService, UpdateWidgetService>();
         // Services is only set after Build, so reading it before CreateMauiApp returns gives null.
         var app = builder.Build();
         Services = app.Services;

@@ -2,12 +2,15 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Appwidget;
+using Android.Widget;
 using RegistroHorario.Helpers;
+using RegistroHorario.Models;
+using RegistroHorario.Resx;
 
 namespace RegistroHorario.Andrid
 {
     [Service(Exported = false)]
-    public class UpdateWidgetService : Service
+    public class UpdateWidgetService : Service, IWidgetService
     {
         /// <summary>
         /// Returning null means clients cannot bind to this service.
@@ -24,5 +27,26 @@ namespace RegistroHorario.Andrid
             int version = (int)Android.OS.Build.VERSION.SdkInt;
         }
         
+        /// <summary>
+        /// Shows the day's state, its start time and the pause total on every instance of Widget.
+        /// </summary>
+        public void UpdateWidgetInfo(CurrentState currentState, double pauseTime, DateTime startDate)
+        {
+            var context = Android.App.Application.Context;
+            var views = new RemoteViews(context.PackageName, Resource.Layout.widget);
+            views.SetTextViewText(Resource.Id.widget_state, currentState.State switch
+            {
+                State.Working => AppResources.StartOfWorkday,
+                State.Paused => AppResources.WorkdayPaused,
+                _ => AppResources.WorkdayFinished,
+            });
+            views.SetTextViewText(Resource.Id.widget_start, startDate.ToString("HH:mm"));
+            views.SetTextViewText(Resource.Id.widget_pause, TimeSpan.FromMilliseconds(pauseTime).ToWTAString());
+            AppWidgetManager.GetInstance(context).UpdateAppWidget(new ComponentName(context, Java.Lang.Class.FromType(typeof(Widget))), views);
+        }
+
+        public void UpdateMaxTimeInfo(TimeSpan? time)
+        {
+        }
     }
 }

@@ -36,6 +36,12 @@ namespace Android.Content
 
     public class ContextWrapper : Context { }
 
+    public sealed class ComponentName
+    {
+        public ComponentName(Context pkg, Java.Lang.Class cls) => ClassName = cls.Name;
+        public string ClassName { get; }
+    }
+
     public class Intent
     {
         public const string ActionView = "android.intent.action.VIEW";

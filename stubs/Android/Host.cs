@@ -4,8 +4,8 @@
 // (the user's answer to a request; by default the state as it is), PlayServicesAvailable, CreatePlatformWindow (MAUI's
 // window creation, run by MauiAppCompatActivity.OnCreate).
 // Read: ToastShown, StatusBarColorChanged, ActivityStarted (from, intent, request code, -1 when no result is wanted),
-// ActivityFinished; CurrentActivity. Drive: Launch(intent) creates the activity an intent names and runs OnCreate,
-// OnStart, OnResume; Activity.PerformCreate/Start/Resume/NewIntent/BackPressed/ActivityResult
+// ActivityFinished, WidgetUpdated (a provider's widgets get new views); CurrentActivity. Drive: Launch(intent) creates
+// the activity an intent names and runs OnCreate, OnStart, OnResume; Activity.PerformCreate/Start/Resume/NewIntent/BackPressed/ActivityResult
 // run one step (answer a started-for-result activity with PerformActivityResult on the activity that started it);
 // OfferDocument(path) gives the content URI a picker hands back for a file of the phone.
 using Android.Content;
@@ -34,6 +34,7 @@ public static class AndroidHost
     public static event Action<Android.Graphics.Color> StatusBarColorChanged;
     public static event Action<Context, Intent, int> ActivityStarted;
     public static event Action<Activity> ActivityFinished;
+    public static event Action<ComponentName, Android.Widget.RemoteViews> WidgetUpdated;
 
     internal static readonly List<Activity> Activities = new();
     public static Activity CurrentActivity => Activities.LastOrDefault();
@@ -55,4 +56,5 @@ public static class AndroidHost
     internal static void OnStatusBarColor(Android.Graphics.Color color) => StatusBarColorChanged?.Invoke(color);
     internal static void OnActivityStarted(Context from, Intent intent, int requestCode) => ActivityStarted?.Invoke(from, intent, requestCode);
     internal static void OnActivityFinished(Activity activity) => ActivityFinished?.Invoke(activity);
+    internal static void OnWidgetUpdated(ComponentName provider, Android.Widget.RemoteViews views) => WidgetUpdated?.Invoke(provider, views);
 }

@@ -12,5 +12,11 @@ namespace Java.IO
 
 namespace Java.Lang
 {
+    public sealed class Class
+    {
+        public string Name { get; private init; }
+        public static Class FromType(System.Type type) => new() { Name = type.FullName };
+    }
+
     public class IllegalArgumentException(string message) : ArgumentException(message) { }
 }

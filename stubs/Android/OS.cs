@@ -113,6 +113,14 @@ namespace Android.Widget
 {
     public enum ToastLength { Short = 0, Long = 1 }
 
+    /// <summary>A layout's views as another process (the home screen) draws them: the texts set on them, in the order set.</summary>
+    public class RemoteViews
+    {
+        public RemoteViews(string packageName, int layoutId) { }
+        public Dictionary<int, string> Texts { get; } = new();
+        public void SetTextViewText(int viewId, string text) => Texts[viewId] = text;
+    }
+
     public sealed class Toast
     {
         string text;
@@ -145,7 +153,13 @@ namespace Android.Webkit
 
 namespace Android.Appwidget
 {
-    public sealed class AppWidgetManager { }
+    /// <summary>The home screen's widgets: an update goes to every widget of the provider the phone shows.</summary>
+    public sealed class AppWidgetManager
+    {
+        static readonly AppWidgetManager instance = new();
+        public static AppWidgetManager GetInstance(Context context) => instance;
+        public void UpdateAppWidget(ComponentName provider, Android.Widget.RemoteViews views) => AndroidHost.OnWidgetUpdated(provider, views);
+    }
 
     public class AppWidgetProvider : BroadcastReceiver
     {

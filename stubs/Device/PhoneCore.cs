@@ -20,6 +20,7 @@ public sealed partial class PhoneCore
     internal (double Latitude, double Longitude)? Fix;
     readonly HashSet<string> denied = new(StringComparer.OrdinalIgnoreCase);
     readonly List<string> notes = new();
+    string widget;
     readonly List<Dialog> dialogs = new();
     readonly List<(Context From, Intent Intent, int Code)> forResult = new();
     MauiApplication application;
@@ -51,6 +52,7 @@ public sealed partial class PhoneCore
         AndroidHost.StatusBarColorChanged += c => Note("status bar: " + c);
         AndroidHost.ActivityStarted += Started;
         AndroidHost.ActivityFinished += a => Note("closed: " + a.GetType().Name);
+        AndroidHost.WidgetUpdated += ShowWidget;
         AndroidHost.CreatePlatformWindow = (activity, state) => CreateWindow();
         Ui.Crashed += e => Note("crash: " + e);
         Ui.AfterWork = Attach;
@@ -134,6 +136,13 @@ public sealed partial class PhoneCore
     }
 
     internal void Note(string text) { lock (notes) notes.Add(text); }
+
+    /// <summary>The home screen's widget: its texts, noted when they change.</summary>
+    void ShowWidget(ComponentName provider, Android.Widget.RemoteViews views)
+    {
+        var text = $"widget {provider.ClassName.Split('.').Last()}: {string.Join(" | ", views.Texts.Values)}";
+        lock (notes) if (text != widget) notes.Add(widget = text);
+    }
     internal bool Denies(string permission) => denied.Any(d => permission.EndsWith(d, StringComparison.OrdinalIgnoreCase));
 
     bool WaitingOnUser()

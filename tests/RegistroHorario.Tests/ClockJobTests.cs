@@ -6,7 +6,7 @@ using static RegistroHorario.Tests.ScreenText;
 
 namespace RegistroHorario.Tests
 {
-    /// <summary>The clock: clock in, pause with a reason, resume, clock out; restart mid-day; pending records; the changeState intent.</summary>
+    /// <summary>The clock: clock in, pause with a reason, resume, clock out; restart mid-day; pending records; the widget; the changeState intent.</summary>
     public class ClockJobTests
     {
         internal const string Data = """
@@ -142,6 +142,24 @@ namespace RegistroHorario.Tests
             Assert.Equal("0", string.Join(" ", Records(s).Select(x => x["Tipo"])));
             Assert.DoesNotContain("ellipse", phone.Screen());
             Assert.Equal("Inicio True", phone.InApp(Stored));
+        }
+
+        [Fact]
+        public void TheWidgetShowsTheWorkingStateWithItsStartThenThePause()
+        {
+            using var s = new StandIns(Data);
+            using var phone = s.Boot();
+            Activate(phone, "ACME", "SERIAL-1");
+            Tap(phone, "Iniciar");
+            phone.Answer("Continuar");
+            var working = phone.Screen();
+            phone.Tap(Number(working, "Pausa"));
+            phone.Answer("Comida");
+            phone.Answer("Continuar");
+
+            var start = At(Records(s)[0]).ToString("HH:mm");
+            Assert.Contains($"* widget Widget: Jornada iniciada | {start} | 00:00:00", working);
+            Assert.Contains($"* widget Widget: Jornada en pausa | {start} | 00:00:00", phone.Screen());
         }
 
         [Fact]
