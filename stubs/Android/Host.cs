@@ -5,9 +5,9 @@
 // window creation, run by MauiAppCompatActivity.OnCreate).
 // Read: ToastShown, StatusBarColorChanged, ActivityStarted (from, intent, request code, -1 when no result is wanted),
 // ActivityFinished, WidgetUpdated (a provider's widgets get new views); CurrentActivity. Drive: Launch(intent) creates
-// the activity an intent names and runs OnCreate, OnStart, OnResume; Activity.PerformCreate/Start/Resume/NewIntent/BackPressed/ActivityResult
-// run one step (answer a started-for-result activity with PerformActivityResult on the activity that started it);
-// OfferDocument(path) gives the content URI a picker hands back for a file of the phone.
+// the activity an intent names and runs OnCreate, OnStart, OnResume; Activity.PerformCreate/Start/Resume/NewIntent/
+// BackPressed/ActivityResult run one step (answer a started-for-result activity with PerformActivityResult on the
+// activity that started it); OfferDocument(path) gives the content URI a picker hands back for a file of the phone.
 using Android.Content;
 using Android.Content.PM;
 

@@ -143,6 +143,7 @@ public sealed partial class PhoneCore
         var text = $"widget {provider.ClassName.Split('.').Last()}: {string.Join(" | ", views.Texts.Values)}";
         lock (notes) if (text != widget) notes.Add(widget = text);
     }
+
     internal bool Denies(string permission) => denied.Any(d => permission.EndsWith(d, StringComparison.OrdinalIgnoreCase));
 
     bool WaitingOnUser()
