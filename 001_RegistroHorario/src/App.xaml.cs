@@ -172,8 +172,8 @@ namespace RegistroHorario
             if (Device.RuntimePlatform != Device.tvOS && Device.RuntimePlatform != Device.WinUI)
             {
                 // These locals shadow the fields of the same name, and the handlers below capture
-                // the locals. inReceived and inOpened start as two different objects, so the iOS
-                // check in NotificationOpened passes until a Received event has stored its sender.
+                // the locals. Each handler stores its notification's data as text, so the iOS check
+                // in NotificationOpened skips only the notification that a Received event handled.
                 object inReceived = new object();
                 object inOpened = new object();
 
@@ -193,7 +193,7 @@ namespace RegistroHorario
                     try
                     {
                         // Notificacion recibido en el dispositivo y estamos en segundo plano
-                        inReceived = s;
+                        inReceived = string.Join(",", p.Data);
                         ProcessNotification(p.Data, NotificationStatus.Received);
                     }
                     catch (Exception)
@@ -205,16 +205,16 @@ namespace RegistroHorario
                 // Notificacion abierta en el dispositivo
                 CrossFirebasePushNotification.Current.NotificationOpened += (s, p) =>
                 {
-                    inOpened = s;
+                    inOpened = string.Join(",", p.Data);
 
                     try
                     {
                         if (Device.RuntimePlatform == Device.iOS)
                         {
-                            // On iOS the notification is processed on open only when the sender
-                            // differs from the last Received sender. This keeps a notification
+                            // On iOS the notification is processed on open only when its data
+                            // differs from the last Received one. This keeps a notification
                             // that was already handled on arrival from being saved a second time.
-                            if (inReceived != inOpened)
+                            if (!Equals(inReceived, inOpened))
                             {
                                 ProcessNotification(p.Data, NotificationStatus.Opened);
                             }

@@ -60,13 +60,10 @@ public partial class LoginOfficePage : global::Microsoft.Maui.Controls.ContentPa
 				Entry6.IsEnabled = true;
 				Entry6.Focus();
 				break;
-			// Entry6 repeats the Entry5 step, keeping focus on the last box.
 			case "Entry6":
 				// Last entry, no next step needed
-				Entry5.IsEnabled = false;
-				Entry5.Text = "*";
-				Entry6.IsEnabled = true;
-				Entry6.Focus();
+				Entry6.IsEnabled = false;
+				Entry6.Text = "*";
 				break;
 			default:
 				break;

@@ -47,22 +47,20 @@ public class MainActivity : MauiAppCompatActivity
 		});
 
 		base.OnCreate(savedInstanceState);
-		// Background location is requested on every launch until it is granted. It shares request
-		// code 0 with the notification request below.
+		// Background location is requested on every launch until it is granted. It goes in one
+		// request with the notification permission below, since a second request made while the
+		// first is pending is dropped.
+		var permissions = new List<string>();
 		if (CheckSelfPermission(Android.Manifest.Permission.AccessBackgroundLocation) != Permission.Granted) {
-			this.RequestPermissions(new string[1]
-			{
-				Android.Manifest.Permission.AccessBackgroundLocation
-			}, 0);
+			permissions.Add(Android.Manifest.Permission.AccessBackgroundLocation);
 		}
 
 		// POST_NOTIFICATIONS is a runtime permission only from API 33, so older versions skip the
 		// request.
 		if (OperatingSystem.IsAndroidVersionAtLeast(33) && CheckSelfPermission(Android.Manifest.Permission.PostNotifications) != Permission.Granted) {
-			this.RequestPermissions(new string[1]
-			{
-				Android.Manifest.Permission.PostNotifications
-			}, 0);
+			permissions.Add(Android.Manifest.Permission.PostNotifications);
 		}
+		if (permissions.Count > 0)
+			this.RequestPermissions(permissions.ToArray(), 0);
 	}
 }

@@ -55,7 +55,8 @@ namespace RegistroHorario
                }
                // The subscriptions below are added on every appearance. OnDisappearing removes
                // only ReloadState, ChangeState and StatusAction, so the Profileinfo, updateMode
-               // and SetCameraMode subscriptions stay registered after the page disappears.
+               // and SetCameraMode subscriptions stay registered after the page disappears; they
+               // are removed before being added again, so each message runs its handler once.
                MessagingCenter.Subscribe<AddIncidenciaViewModel>(this, AppSettings.ReloadState, (sender) =>
                {
                     MainPageViewModel vm = BindingContext as MainPageViewModel;
@@ -65,6 +66,8 @@ namespace RegistroHorario
                     }
                });
 
+               MessagingCenter.Unsubscribe<LoginOfficePageViewModel, string>(this, "Profileinfo");
+               MessagingCenter.Unsubscribe<LoginPageViewModel, string>(this, "Profileinfo");
                MessagingCenter.Subscribe<LoginOfficePageViewModel, string>(this, "Profileinfo", UpdateProfile);
                MessagingCenter.Subscribe<LoginPageViewModel, string>(this, "Profileinfo", UpdateProfile);
                MessagingCenter.Subscribe<Application, string>(this, "StatusAction", AutoStart);
@@ -74,6 +77,8 @@ namespace RegistroHorario
                // example before it first appeared.
                CheckChangeStatusMsg();
 
+               MessagingCenter.Unsubscribe<ConfigPageViewModel>(this, "updateMode");
+               MessagingCenter.Unsubscribe<ConfigPageViewModel, bool>(this, "SetCameraMode");
                MessagingCenter.Subscribe<ConfigPageViewModel>(this, "updateMode", (sender) =>
                {
                });
@@ -200,7 +205,7 @@ namespace RegistroHorario
                base.OnDisappearing();
                MessagingCenter.Unsubscribe<AddIncidenciaViewModel>(this, AppSettings.ReloadState);
                MessagingCenter.Unsubscribe<Application>(this, AppSettings.ChangeState);
-               MessagingCenter.Unsubscribe<Application>(this, "StatusAction");
+               MessagingCenter.Unsubscribe<Application, string>(this, "StatusAction");
           }
 
           protected override void OnSizeAllocated(double width, double height)

@@ -10,6 +10,7 @@ public interface IMessagingCenter
 	void Send<TSender>(TSender sender, string message);
 	void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback);
 	void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback);
+	void Unsubscribe<TSender, TArgs>(object subscriber, string message);
 	void Unsubscribe<TSender>(object subscriber, string message);
 }
 
@@ -26,6 +27,7 @@ public class MessagingCenter : IMessagingCenter
 	public static void Send<TSender>(TSender sender, string message) => Instance.Send(sender, message);
 	public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback) => Instance.Subscribe(subscriber, message, callback);
 	public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback) => Instance.Subscribe(subscriber, message, callback);
+	public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) => Instance.Unsubscribe<TSender, TArgs>(subscriber, message);
 	public static void Unsubscribe<TSender>(object subscriber, string message) => Instance.Unsubscribe<TSender>(subscriber, message);
 
 	void IMessagingCenter.Send<TSender, TArgs>(TSender sender, string message, TArgs args) => Deliver((message, typeof(TSender), typeof(TArgs)), sender, args);
@@ -36,10 +38,13 @@ public class MessagingCenter : IMessagingCenter
 	void IMessagingCenter.Subscribe<TSender>(object subscriber, string message, Action<TSender> callback) =>
 		Add((message, typeof(TSender), null), subscriber, Invoker(subscriber, callback, static (c, s, a) => c((TSender)s)));
 
-	void IMessagingCenter.Unsubscribe<TSender>(object subscriber, string message)
+	void IMessagingCenter.Unsubscribe<TSender, TArgs>(object subscriber, string message) => Remove((message, typeof(TSender), typeof(TArgs)), subscriber);
+	void IMessagingCenter.Unsubscribe<TSender>(object subscriber, string message) => Remove((message, typeof(TSender), null), subscriber);
+
+	void Remove((string, Type, Type) key, object subscriber)
 	{
 		lock (subscriptions)
-			if (subscriptions.TryGetValue((message, typeof(TSender), null), out var list))
+			if (subscriptions.TryGetValue(key, out var list))
 				list.RemoveAll(s => s.Subscriber.Target == subscriber);
 	}
 

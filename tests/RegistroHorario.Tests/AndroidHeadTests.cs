@@ -73,6 +73,7 @@ namespace RegistroHorario.Tests
                 var pick = application.Services.GetRequiredService<IFile>().PickFile(".xlsx");
                 var picker = AndroidHost.Launch(started[0].Intent);
                 var chooser = started.Last();
+                Assert.Single(started, x => x.Intent.Action == Intent.ActionChooser);
                 Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", ((Intent)chooser.Intent.Extras[Intent.ExtraIntent]).Type);
 
                 picker.PerformActivityResult(chooser.RequestCode, Result.Ok, new Intent { Data = AndroidHost.OfferDocument(document) });

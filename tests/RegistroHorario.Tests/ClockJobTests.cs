@@ -83,16 +83,32 @@ namespace RegistroHorario.Tests
         }
 
         [Fact]
-        public void WithoutALocationFixClockInShowsTheLocationSheetAndRecordsNothing()
+        public void WithoutALocationFixClockInAndPauseShowTheLocationSheetAndRecordNothing()
         {
             using var s = new StandIns(Data);
-            using var phone = s.Boot();
-            Activate(phone, "HOOLI", "SERIAL-5");
-            Tap(phone, "Iniciar");
-            Assert.Contains("sheet: No se ha podido obtener la ubicación", phone.Screen());
-            phone.Answer("Cancelar");
-            Assert.Contains("button: Iniciar", phone.Screen());
-            Assert.Empty(Records(s));
+            string dir;
+            using (var phone = s.Boot())
+            {
+                Activate(phone, "HOOLI", "SERIAL-5");
+                Tap(phone, "Iniciar");
+                Assert.Contains("sheet: No se ha podido obtener la ubicación", phone.Screen());
+                phone.Answer("Cancelar");
+                Assert.Contains("button: Iniciar", phone.Screen());
+                Assert.Empty(Records(s));
+
+                phone.Location(40.4, -3.7);
+                Tap(phone, "Iniciar");
+                Tap(phone, "signature pad");
+                Tap(phone, "Continuar");
+                dir = phone.DataDir;
+            }
+
+            // Restarted, the phone has no fix yet.
+            using var again = s.Boot(dataDir: dir);
+            Tap(again, "Pausa");
+            Assert.Contains("sheet: No se ha podido obtener la ubicación", again.Screen());
+            again.Answer("Cancelar");
+            Assert.Single(Records(s));
         }
 
         [Fact]

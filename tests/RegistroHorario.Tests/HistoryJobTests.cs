@@ -12,7 +12,8 @@ namespace RegistroHorario.Tests
         { "companies": [ { "id": 5, "name": "ACME", "activities": [ { "id": 1, "name": "Comida" } ],
             "users": [ { "id": 10, "name": "Dora", "serial": "S-10", "datetime": "2024-05-06T18:00:00" } ],
             "offices": [ { "id": 27, "name": "Kiosko", "user": "kiosko", "password": "1234",
-              "workers": [ { "id": 456, "name": "Luis", "serial": "S456", "device": 100123, "datetime": "2024-05-06T18:00:00" } ] } ] } ] }
+              "workers": [ { "id": 9, "name": "Eva", "device": 42 },
+                { "id": 456, "name": "Luis", "serial": "S456", "device": 100123, "datetime": "2024-05-06T18:00:00" } ] } ] } ] }
         """;
 
         /// <summary>Boots a phone and activates it by serial (office: kiosk user and password) as the user does.</summary>
@@ -35,14 +36,15 @@ namespace RegistroHorario.Tests
                 }).Wait();
         }
 
-        static void SeedMonday()
+        static void SeedMondayAndSunday()
         {
             var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-            DBManager.Shared.InsertAllAsync(new[]
-            {
-                new Registro { Fecha = monday.AddHours(9), RTipo = RegistroTipo.Inicio, ITipo = 0, IsSynced = true },
-                new Registro { Fecha = monday.AddHours(17), RTipo = RegistroTipo.Fin, ITipo = 3, IsSynced = true },
-            }).Wait();
+            foreach (var day in new[] { monday, monday.AddDays(6) })
+                DBManager.Shared.InsertAllAsync(new[]
+                {
+                    new Registro { Fecha = day.AddHours(9), RTipo = RegistroTipo.Inicio, ITipo = 0, IsSynced = true },
+                    new Registro { Fecha = day.AddHours(17), RTipo = RegistroTipo.Fin, ITipo = 3, IsSynced = true },
+                }).Wait();
         }
 
         static Phone OpenDay(StandIns s, Action seed)
@@ -133,12 +135,13 @@ namespace RegistroHorario.Tests
         {
             using var s = new StandIns(Data);
             using var phone = Activate(s);
-            phone.InApp(SeedMonday);
+            phone.InApp(SeedMondayAndSunday);
             phone.Tab("Semana");
             var screen = phone.Screen();
             var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
             Assert.Contains($"label: {monday:dd.MM.yyyy} - {monday.AddDays(6):dd.MM.yyyy}", screen);
             Assert.Contains($"chart: {monday:dddd}=8,", screen);
+            Assert.EndsWith($", {monday.AddDays(6):dddd}=8", screen.Split('\n').Single(l => l.Contains("chart:")));
             Assert.Contains("09:00 - 17:00 | 08:00:00h", screen);
         }
     }

@@ -48,6 +48,14 @@ namespace RegistroHorario.Tests
             using var s = new StandIns(HistoryJobTests.Data);
             using var phone = HistoryJobTests.Activate(s, office: true);
             var logo = ScreenText.Number(phone.Screen(), "imagebutton");
+            phone.Offline();
+            phone.Tap(logo);
+            phone.Answer("kiosko");
+            phone.Answer("1234");
+            Assert.Contains("alert: Error /", phone.Screen());
+            phone.Answer("Cancelar");
+            phone.Online();
+
             phone.Tap(logo);
             phone.Answer("kiosko");
             phone.Answer("0000");

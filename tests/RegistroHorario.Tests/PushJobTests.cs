@@ -22,6 +22,9 @@ namespace RegistroHorario.Tests
             using (var phone = s.Boot())
             {
                 Activate(phone, "ACME", "S-7");
+                // Appearing again must not subscribe the page to pushes a second time.
+                phone.Tab("Notificaciones");
+                phone.Tab("Jornada");
                 phone.Tab("Notificaciones");
                 Push(phone, "Turnos", "2024-05-07 09:00:00", "5", "ACME");
                 Push(phone, "Turnos", "2024-05-07 09:00:00", "5", "ACME");
@@ -34,6 +37,7 @@ namespace RegistroHorario.Tests
             Assert.StartsWith("=== NotificationsPage", screen);
             Assert.Contains("row: Cierre | 2024-05-07 10:00:00 | Aviso de GLOBEX\n", screen);
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "row: Turnos"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "row: Cierre"));
 
             Tap(admin, "button: Todos");
             Assert.Contains("[Todos] [ACME] [GLOBEX] [Cancelar]", admin.Screen());

@@ -26,10 +26,10 @@ namespace RegistroHorario.Conexion
         /// </summary>
         private static readonly Lazy<HttpClient> _client = new Lazy<HttpClient>(() => new HttpClient());
         /// <summary>
-        /// Single-slot semaphore so only one thread at a time can enter AuthAsync or
-        /// AuthAsyncOfficeMode.
+        /// Single-slot semaphore so only one sign-in through AuthAsync or AuthAsyncOfficeMode runs
+        /// at a time.
         /// </summary>
-        private static readonly Lazy<Semaphore> _semaphore = new Lazy<Semaphore>(() => new Semaphore(1, 1));
+        private static readonly Lazy<SemaphoreSlim> _semaphore = new Lazy<SemaphoreSlim>(() => new SemaphoreSlim(1, 1));
         
         private const string sUrlrelease = "https://panel.timeclock.example/ws/wtws.php";
         private const string sUrldebug = "https://panel.timeclock.example/wds_ws/wtws.php";
@@ -46,7 +46,7 @@ namespace RegistroHorario.Conexion
         }
 
         private static HttpClient Client => _client.Value;
-        private static Semaphore Semaphore => _semaphore.Value;
+        private static SemaphoreSlim Semaphore => _semaphore.Value;
 
         /// <summary>
         /// Posts the input as JSON and deserializes the response text into TResult. Error responses
@@ -101,10 +101,11 @@ namespace RegistroHorario.Conexion
                             }
 
                             // The server reports a settings change with this text prefix. The app
-                            // signs in again, then repeats the original request. This path checks
-                            // neither IsValid nor the retry limit; it only needs a non-null
-                            // profile.
-                            if (resultContent.StartsWith("Error: Ha cambiado la configuración. 2003"))
+                            // signs in again, then repeats the original request, within the same
+                            // retry limit and never for a sign-in itself; otherwise the text is
+                            // thrown like any other error below. It does not check IsValid; it only
+                            // needs a non-null profile.
+                            if (resultContent.StartsWith("Error: Ha cambiado la configuración. 2003") && retries < 3 && typeof(TInput) != typeof(AuthAction))
                             {
                                 // Credentials are read from MAUI SecureStorage first. If that is
                                 // empty, they are read from ISecureStorageService, removed from
@@ -115,7 +116,8 @@ namespace RegistroHorario.Conexion
                                 {
                                     authJson = await secureStorage.GetAsync("authInfo");
                                     secureStorage.Remove("authInfo");
-                                    await SecureStorage.SetAsync("authInfo", authJson);
+                                    if (authJson != null)
+                                        await SecureStorage.SetAsync("authInfo", authJson);
                                 }
                                 if (authJson != null)
                                 {
@@ -208,7 +210,8 @@ namespace RegistroHorario.Conexion
                                     Console.WriteLine("Test Renew auth auth");
                                     authJson = await secureStorage.GetAsync("authInfo");
                                     secureStorage.Remove("authInfo");
-                                    await SecureStorage.SetAsync("authInfo", authJson);
+                                    if (authJson != null)
+                                        await SecureStorage.SetAsync("authInfo", authJson);
                                 }
                                 
                                 if (authJson != null)
@@ -261,7 +264,8 @@ namespace RegistroHorario.Conexion
                         {
                             authJson = await secureStoragePostToWS.GetAsync("authInfo");
                             secureStoragePostToWS.Remove("authInfo");
-                            await SecureStorage.SetAsync("authInfo", authJson);
+                            if (authJson != null)
+                                await SecureStorage.SetAsync("authInfo", authJson);
                         }
                         if (authJson != null)
                         {
@@ -315,7 +319,8 @@ namespace RegistroHorario.Conexion
                     {
                         authJson = await secureStorage.GetAsync("authInfo");
                         secureStorage.Remove("authInfo");
-                        await SecureStorage.SetAsync("authInfo", authJson);
+                        if (authJson != null)
+                            await SecureStorage.SetAsync("authInfo", authJson);
                     }
                     if (authJson != null)
                     {
@@ -348,18 +353,17 @@ namespace RegistroHorario.Conexion
         }
 
         /// <summary>
-        /// The semaphore is released as soon as PostToWS returns its Task, which happens at its
-        /// first await. It therefore covers starting the request, not waiting for the response.
+        /// The semaphore is released once the sign-in response has been read, so sign-ins run one
+        /// at a time.
         /// </summary>
-        public static Task<Profile> AuthAsync(AuthAction authInfo)
+        public static async Task<Profile> AuthAsync(AuthAction authInfo)
         {
             var secureStorage = App.Services.GetRequiredService<ISecureStorageService>();
+            // Waited for without blocking the calling thread, which may be the UI thread.
+            await Semaphore.WaitAsync();
             try
             {
-                // WaitOne blocks the calling thread. If this is called from the UI thread while
-                // another caller holds the slot, the UI thread waits.
-                Semaphore.WaitOne();
-                return PostToWS<Profile, AuthAction>(authInfo);
+                return await PostToWS<Profile, AuthAction>(authInfo);
             }
             finally
             {
@@ -367,12 +371,12 @@ namespace RegistroHorario.Conexion
             }
         }
 
-        public static Task<List<Profile>> AuthAsyncOfficeMode(AuthAction authInfo)
+        public static async Task<List<Profile>> AuthAsyncOfficeMode(AuthAction authInfo)
         {
+            await Semaphore.WaitAsync();
             try
             {
-                Semaphore.WaitOne();
-                return PostToWS<List<Profile>, AuthAction>(authInfo);
+                return await PostToWS<List<Profile>, AuthAction>(authInfo);
             }
             finally
             {
@@ -445,9 +449,10 @@ namespace RegistroHorario.Conexion
             {
                 authJson = await secureStorage.GetAsync("authInfo");
                 secureStorage.Remove("authInfo");
-                await SecureStorage.SetAsync("authInfo", authJson);
+                if (authJson != null)
+                    await SecureStorage.SetAsync("authInfo", authJson);
             }
-            if (authJson != null)
+            if (!string.IsNullOrEmpty(authJson))
             {
                 var authInfo = JsonConvert.DeserializeObject<AuthAction>(authJson);
                 // IdEmpresa is set aside and sent as 0 for this sign-in. It is put back only if it
@@ -554,9 +559,10 @@ namespace RegistroHorario.Conexion
             {
                 authJson = await secureStorage.GetAsync("authInfo");
                 secureStorage.Remove("authInfo");
-                await SecureStorage.SetAsync("authInfo", authJson);
+                if (authJson != null)
+                    await SecureStorage.SetAsync("authInfo", authJson);
             }
-            if (authJson != null)
+            if (!string.IsNullOrEmpty(authJson))
             {
                 var authInfo = JsonConvert.DeserializeObject<AuthAction>(authJson);
                 authInfo.Codigo = "";
@@ -646,9 +652,10 @@ namespace RegistroHorario.Conexion
             {
                 authJson = await secureStorage.GetAsync("authInfo");
                 secureStorage.Remove("authInfo");
-                await SecureStorage.SetAsync("authInfo", authJson);
+                if (authJson != null)
+                    await SecureStorage.SetAsync("authInfo", authJson);
             }
-            if (authJson != null)
+            if (!string.IsNullOrEmpty(authJson))
             {
                 var authInfo = JsonConvert.DeserializeObject<AuthAction>(authJson);
                 authInfo.Codigo = "";
@@ -668,9 +675,8 @@ namespace RegistroHorario.Conexion
                         // but the profile and credentials are still saved.
                         if (profile.Users != null && profile.Users.Any())
                         {
-                            // The table is cleared before the loop. If a Datetime fails to parse,
-                            // the local user table is left empty.
-                            await DBManager.Shared.DeleteAllAsync<User>();
+                            // The table is cleared after the loop. If a Datetime fails to parse,
+                            // the local user table is left as it was.
                             var registros = new List<Registro>();
 
                             for (int i = 0; i < profile.Users.Count; i++)
@@ -708,6 +714,7 @@ namespace RegistroHorario.Conexion
                                 }
                             }
 
+                            await DBManager.Shared.DeleteAllAsync<User>();
                             await DBManager.Shared.InsertAllAsync(profile.Users);
                             await DBManager.Shared.InsertAllAsync(registros);
                         }

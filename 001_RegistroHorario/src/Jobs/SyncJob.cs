@@ -109,9 +109,9 @@ namespace RegistroHorario.Jobs
 
                         if (File.Exists(photoSource))
                         {
-                            // uploaded holds the result of the last upload attempted for this
-                            // record.
-                            uploaded = await GCloudHelper.Upload(photoSource, $"{AppSettings.EmpresaId}/{registro.Firma}");
+                            // uploaded stays false when the photo failed, so the record waits for
+                            // both files.
+                            uploaded &= await GCloudHelper.Upload(photoSource, $"{AppSettings.EmpresaId}/{registro.Firma}");
                             if (uploaded)
                                 File.Delete(photoSource);
                         }
@@ -136,9 +136,9 @@ namespace RegistroHorario.Jobs
 
                             await DBManager.Shared.UpdateAsync(registro);
                             await DBManager.Shared.CleanLogs();
-                            // Cleared after each successful post; a later failed post in the same
-                            // run sets it again.
-                            AppSettings.AnyRegisterPending = false;
+                            // Cleared only when no record of this run is left unsynced; a later
+                            // failed post in the same run sets it again.
+                            AppSettings.AnyRegisterPending = registros.Any(r => !r.IsSynced);
                         }
                         else
                         {

@@ -54,8 +54,7 @@ namespace RegistroHorario.Models
                     throw new InvalidOperationException();
                 }
 
-                // An empty weekdays string passes this check but makes int.Parse throw
-                // FormatException when the weekday list is parsed further down.
+                // An empty weekdays string passes this check and turns every day off.
                 if (tempWeekday == null)
                 {
                     throw new InvalidOperationException();
@@ -78,7 +77,7 @@ namespace RegistroHorario.Models
                 // The numbers follow DayOfWeek, where 0 is Sunday and 6 is Saturday. For example,
                 // "1,2,3,4,5" turns on Monday through Friday. The sequence is lazy, so each
                 // Contains call parses the string again.
-                var weekdays = tempWeekday.Split(',').Select(d => int.Parse(d));
+                var weekdays = tempWeekday.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(d => int.Parse(d));
 
                 this.Sunday = weekdays.Contains((int)DayOfWeek.Sunday);
                 this.Monday = weekdays.Contains((int)DayOfWeek.Monday);

@@ -43,10 +43,10 @@ namespace RegistroHorario.Models
         [JsonProperty("sSesion")]
         public string Sesion { get; set; }
 
-        [JsonProperty("parametros")]
+        [JsonProperty("parametros"), Ignore]
         public Parameters[] Parameters { get; set; }
 
-        [JsonProperty("actividades")]
+        [JsonProperty("actividades"), Ignore]
         public List<Actividad> Actividades { get; set; }
 
         /// <summary>
@@ -60,10 +60,10 @@ namespace RegistroHorario.Models
         public bool IsAdmin { get => NivelAcceso == 2; }
 
         /// List of all users
-        [JsonProperty("users")]
+        [JsonProperty("users"), Ignore]
         public List<User> Users { get; set; }
 
-        [JsonProperty("registro")]
+        [JsonProperty("registro"), Ignore]
         public Registro CurrentRegistro { get; set; }
 
         /// Shows whether the current login obtained from web service is valid or not

@@ -419,7 +419,7 @@ namespace RegistroHorario.ViewModels
 
         private void  SetConfirmSwitch()
         {
-            ConfirmSwitchToggled = !AppSettings.DisableConfirm;
+            ConfirmSwitchToggled = AppSettings.DisableConfirm;
         }
 
         private void SetConfirmSpeechSwitch()
@@ -471,11 +471,11 @@ namespace RegistroHorario.ViewModels
 
         /// <summary>
         /// The action sheet only lists the existing shortcut names. Whichever one the user picks is
-        /// ignored.
+        /// ignored. Without the Siri service (outside iOS) there are no shortcuts.
         /// </summary>
         async void ViewShortCuts()
         {
-            var shortcuts = siriService.GetShortcuts();
+            var shortcuts = siriService?.GetShortcuts() ?? new List<string>();
 
             if (shortcuts.Count > 0)
             {

@@ -460,7 +460,12 @@ namespace RegistroHorario.ViewModels
                            await Application.Current.MainPage.DisplayAlert("Error", AppResources.NoNetworkAvailable, AppResources.Cancel);
                         }
 
-
+                        // After a refused check or without network the config command comes back.
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            CanGoToConfigChange(true);
+                            IsBusy = false;
+                        });
                     }
                 }
             }
@@ -668,7 +673,7 @@ namespace RegistroHorario.ViewModels
                 var users = await DBManager.Shared.GetUsersAsync();
 
 
-                if (users != null)
+                if (users != null && users.Any())
                 {
                     if (users.Any())
                     {
@@ -745,6 +750,17 @@ namespace RegistroHorario.ViewModels
                     }
 
                 }
+                else
+                {
+                    // No users to look the code up in: the code is refused as an unknown one.
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        CanLoginChange(true);
+                        IsBusy = false;
+                        Application.Current.MainPage.DisplayAlert(AppResources.Atencion, AppResources.WrongCode, AppResources.Acept);
+                        Reset();
+                    });
+                }
             }
             catch (Exception ex)
             {
@@ -761,6 +777,17 @@ namespace RegistroHorario.ViewModels
                     // Matched by message text, so a server message in a different language or
                     // wording will not reach this branch.
                     LogOutNewCredentials();
+                }
+
+                else
+                {
+                    // Any other error is shown, and the login comes back.
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        CanLoginChange(true);
+                        IsBusy = false;
+                        Application.Current.MainPage.DisplayAlert(AppResources.Atencion, ex.Message, AppResources.Acept);
+                    });
                 }
 
                 // Runs for every caught exception, after any error alert or logout has been
@@ -785,9 +812,9 @@ namespace RegistroHorario.ViewModels
             // The first three digits of the code must equal the device id's digits from the fourth
             // onward, and the rest must equal the user id as text. Example: IdDevice 123456 gives
             // "456", so code "456789" matches IdUsuario 789. User ids are compared as text, so
-            // "456007" never matches user 7. A device id below 100 makes Substring(3) throw, and
-            // the throw lands in the catch of LoginAsync. Returns null when nothing matches.
-            return users.Where(p => p != null  && p.IdDevice > 0 && serial.Length > 2 && p.IdDevice.ToString().Substring(3) == serial.Substring(0, 3) && p.IdUsuario.ToString() == serial.Substring(3)).FirstOrDefault();
+            // "456007" never matches user 7. A device id below 100 has no digits from the fourth
+            // on and matches no code. Returns null when nothing matches.
+            return users.Where(p => p != null  && p.IdDevice > 0 && serial.Length > 2 && p.IdDevice.ToString().Length >= 3 && p.IdDevice.ToString().Substring(3) == serial.Substring(0, 3) && p.IdUsuario.ToString() == serial.Substring(3)).FirstOrDefault();
         }
 
 

@@ -915,7 +915,11 @@ namespace RegistroHorario.ViewModels
                 IsQRVisible = true;
                 
                 // Leaving the serial form turns office mode off, so a later login from the form
-                // starts in individual mode.
+                // starts in individual mode. Turning the switch off runs ToggleModeOffice back to
+                // individual; the flag and text are set too for a switch that was already off.
+                IsModeOfficeEnabled = false;
+                isModeIndividual = true;
+                ModeOfficeText = "Modo oficina";
                 IsModeOffice = false;
 
                 ActivationPlaceholder = "Activar mediante Serial";

@@ -704,9 +704,13 @@ public class MainPageViewModel : BaseViewModel
             }
 
             Preferences.Set("CurrentState", JsonConvert.SerializeObject(CurrentState), "AppState");
-            Perfil.Begin = CurrentState.Begin;
-            Perfil.State = CurrentState.State;
-            await DBManager.Shared.UpdateAsync<User>(Perfil);
+            // UpdateProfile leaves Perfil null for a JSON null; the record is still stored.
+            if (Perfil != null)
+            {
+                Perfil.Begin = CurrentState.Begin;
+                Perfil.State = CurrentState.State;
+                await DBManager.Shared.UpdateAsync<User>(Perfil);
+            }
             await DBManager.Shared.InsertAsync<Registro>(registro);
 
             MessagingCenter.Send(Application.Current, AppSettings.ReloadRegistrosMessage);
@@ -931,7 +935,8 @@ public class MainPageViewModel : BaseViewModel
             if (CurrentLocation != null)
                 location = new LatLong(CurrentLocation);
 
-            if (location == null && DeviceInfo.Current.Idiom != DeviceIdiom.Desktop)
+            // location is never null here, so the missing fix is read from CurrentLocation.
+            if (CurrentLocation == null && DeviceInfo.Current.Idiom != DeviceIdiom.Desktop)
             {
                 bContinue = false;
                 DiagnosticAsync();
@@ -1189,7 +1194,7 @@ public class MainPageViewModel : BaseViewModel
                     {
                         var dResult = await new PhotoDialogPage
                         {
-                            Title = AppResources.Start,
+                            Title = AppResources.EndworkDay,
                             MessageText = AppResources.WishContinue,
                             PositiveText = AppResources.Continue,
                             NegativeText = AppResources.Cancelar,
@@ -1329,7 +1334,7 @@ public class MainPageViewModel : BaseViewModel
             Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
             {
                 ElapsePausedTime = elapse.ToWTAString();
-                OnPropertyChanged(PauseText);
+                OnPropertyChanged(nameof(PauseText));
             });
         }
     }

@@ -202,6 +202,8 @@ namespace RegistroHorario.ViewModels
                         IsBusy = false;
                     });
                 }
+                else
+                    MainThread.BeginInvokeOnMainThread(() => IsBusy = false);
             }
             catch (Exception ex)
             {

@@ -86,7 +86,7 @@ namespace RegistroHorario.ViewModels
                 // days back; on Sunday 6.
                 int DayWeek = ((int)DateTime.Now.DayOfWeek + 6) % 7;
                 var start = DateTime.Now.AddDays(-DayWeek);
-                var end = start.AddDays(5);
+                var end = start.AddDays(6);
 
                 var registros = await DBManager.Shared.GetRegistrosAsync(false);
                 var registrosSemana = registros
@@ -99,7 +99,7 @@ namespace RegistroHorario.ViewModels
                 var dayToCheck = start.Date;
 
                 //Crear grafico
-                for (int i = 0; dayToCheck.Date <= end.Date; i++)
+                for (int i = 0; dayToCheck.Date < end.Date; i++)
                 {
                     dayToCheck = start.AddDays(i);
                     var total = new TimeSpan();

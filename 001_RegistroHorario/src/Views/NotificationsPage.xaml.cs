@@ -45,6 +45,8 @@ public partial class NotificationsPage : ContentPage {
 
     protected override void OnAppearing() {
         base.OnAppearing();
+        // Removed first, so that appearing again does not add a second subscription.
+        MessagingCenter.Unsubscribe<App, FirebaseNotification>(this, "SavePushMessage");
         MessagingCenter.Subscribe<App, FirebaseNotification>(this, "SavePushMessage", AddMessage);
 
         this.UpdateAll();

@@ -210,8 +210,10 @@ namespace RegistroHorario.Andrid.Services
             tcPickFile?.TrySetCanceled();
             tcPickFile = new System.Threading.Tasks.TaskCompletionSource<String>();
 
-            // Both handlers unsubscribe themselves when either event fires, so each pick
-            // subscribes once.
+            // Both handlers unsubscribe themselves when either event fires. A pick still pending
+            // keeps them, so they are removed first and each pick subscribes once.
+            FilePickerActivity.FilePicked -= FilePickerActivity_FilePicked;
+            FilePickerActivity.FilePickCancelled -= FilePickerActivity_FilePickCancelled;
             FilePickerActivity.FilePicked += FilePickerActivity_FilePicked;
             FilePickerActivity.FilePickCancelled += FilePickerActivity_FilePickCancelled;
 
@@ -260,11 +262,8 @@ namespace RegistroHorario.Andrid.Services
         {
             base.OnCreate(savedInstanceState);
 
-            // The picker is started here without condition and may be started a second time by the
-            // branches below.
-            StartPicker();
-
-            if ((int)Build.VERSION.SdkInt <= 23)
+            // Runtime permissions start at API 23, so only older versions start the picker at once.
+            if ((int)Build.VERSION.SdkInt < 23)
             {
                 StartPicker();
                 return;

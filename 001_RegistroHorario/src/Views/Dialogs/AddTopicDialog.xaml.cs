@@ -135,7 +135,7 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
             {
                 // With id "42" and Pin "1234" the topic is "wta_42_1234".
                 var id = $"wta_{empresaId}_{AppSettings.Pin}";
-                DisplayAlert(AppResources.Information, "Topic agregado correctamente", AppResources.Acept);
+                MainThread.BeginInvokeOnMainThread(() => DisplayAlert(AppResources.Information, "Topic agregado correctamente", AppResources.Acept));
                 CrossFirebasePushNotification.Current.SubscribeTopic(id);
             });
         }
@@ -143,9 +143,8 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
 
     private void ReturnResult(bool result)
     {
-        // SetResult throws if the source is already completed, so a second completion must not
-        // reach here.
-        TaskCompletationSource?.SetResult(result);
+        // A second OK tap completes nothing more.
+        TaskCompletationSource?.TrySetResult(result);
         Mopups.Services.MopupService.Instance.PopAsync();
     }
 

@@ -274,13 +274,14 @@ public partial class PhotoDialogPage
 
     }
     /// <summary>
-    /// Only Negative and Positive are refreshed here, so their enabled state tracks the flag.
+    /// All three commands are refreshed here, so their enabled state tracks the flag.
     /// </summary>
     void CanExecute(bool value)
     {
         canExecute = value;
         ((Command)NegativeCommand).ChangeCanExecute();
         ((Command)PossitiveCommand).ChangeCanExecute();
+        ((Command)TakePickCommand).ChangeCanExecute();
     }
 
     /// <summary>

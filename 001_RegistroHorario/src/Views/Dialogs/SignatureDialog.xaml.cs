@@ -117,7 +117,7 @@ public partial class SignatureDialog : PopupPage
 		{
 			IsBusy = true;
 			string fileName = $"firma_{AppSettings.UserId}_{DateTime.Now.Ticks}.png";
-			var imageStream = await GetImageStreamAsync();
+			using var imageStream = await GetImageStreamAsync();
 
 			await Task.Run(() =>
 			{
