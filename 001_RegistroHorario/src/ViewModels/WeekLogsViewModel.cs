@@ -180,8 +180,9 @@ namespace RegistroHorario.ViewModels
                     IsBusy = false;
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
                 MainThread.BeginInvokeOnMainThread(() => { IsBusy = false; });
             }
         }
