@@ -673,7 +673,7 @@ namespace RegistroHorario.ViewModels
                 var users = await DBManager.Shared.GetUsersAsync();
 
 
-                if (users != null && users.Any())
+                if (users != null)
                 {
                     if (users.Any())
                     {
@@ -748,18 +748,18 @@ namespace RegistroHorario.ViewModels
                             await Microsoft.Maui.Media.TextToSpeech.SpeakAsync(AppResources.WrongCode, new Microsoft.Maui.Media.SpeechOptions() { }, cancelToken: default);
                         }
                     }
-
-                }
-                else
-                {
-                    // No users to look the code up in: the code is refused as an unknown one.
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    else
                     {
-                        CanLoginChange(true);
-                        IsBusy = false;
-                        Application.Current.MainPage.DisplayAlert(AppResources.Atencion, AppResources.WrongCode, AppResources.Acept);
-                        Reset();
-                    });
+                        // No users to look the code up in: the code is refused as an unknown one.
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            CanLoginChange(true);
+                            IsBusy = false;
+                            Application.Current.MainPage.DisplayAlert(AppResources.Atencion, AppResources.WrongCode, AppResources.Acept);
+                            Reset();
+                        });
+                    }
+
                 }
             }
             catch (Exception ex)
