@@ -143,7 +143,7 @@ namespace RegistroHorario.ViewModels
             {
                 Navigation?.PushAsync(new LogDetailPage() { BindingContext = selectedLog });
             }
-            selectedLog = null;
+            SelectedLog = null;
         }
 
         private WeakReference<INavigation> weak;

@@ -168,12 +168,13 @@ namespace RegistroHorario.Andrid.Services
 
             try
             {
-                // Failures such as no app handling the type are swallowed, so the caller gets no
-                // signal that nothing opened.
+                // Failures such as no app handling the type go on to the caller, which tells the
+                // user that nothing opened.
                 CurrentContext.StartActivity(intent);
             }
             catch (Exception)
             {
+                throw;
             }
         }
         public async Task<bool> TryOpenDownloadedFileAsync(string fileName)
