@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace RegistroHorario.ViewModels;
 
-public partial class BaseViewModel : INotifyPropertyChanged
+public class BaseViewModel : INotifyPropertyChanged
 {
     /// <summary>
     /// Static and mutable. A change applies to every view model.
