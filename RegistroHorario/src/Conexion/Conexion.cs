@@ -54,8 +54,8 @@ namespace RegistroHorario.Conexion
         /// </summary>
         public static async Task<TResult> PostToWS<TResult, TInput>(TInput input)
         {
-            string requestTypeString = await PostToWS(input);
-            return JsonConvert.DeserializeObject<TResult>(requestTypeString);
+            string responseText = await PostToWS(input);
+            return JsonConvert.DeserializeObject<TResult>(responseText);
         }
 
         /// <summary>
@@ -147,12 +147,12 @@ namespace RegistroHorario.Conexion
                                                         // Users are matched by IdUsuario. Users missing from
                                                         // the new list lose their local state, because the
                                                         // table is cleared just below.
-                                                        var test = profile.Users.Where(p => p != null && p.IdUsuario == user.IdUsuario)
+                                                        var serverUser = profile.Users.Where(p => p != null && p.IdUsuario == user.IdUsuario)
                                                                                 .FirstOrDefault();
 
-                                                        if (test != null)
+                                                        if (serverUser != null)
                                                         {
-                                                            var index = profile.Users.IndexOf(test);
+                                                            var index = profile.Users.IndexOf(serverUser);
                                                             if (index >= 0)
                                                             {
                                                                 profile.Users[index].Begin = user.CurrentState.Begin;
@@ -258,12 +258,12 @@ namespace RegistroHorario.Conexion
                     try
                     {
                         Console.WriteLine("test catch sesion");
-                        var secureStoragePostToWS = App.Services.GetRequiredService<ISecureStorageService>();
+                        var secureStorage = App.Services.GetRequiredService<ISecureStorageService>();
                         string authJson = await SecureStorage.GetAsync("authInfo");
                         if (string.IsNullOrEmpty(authJson))
                         {
-                            authJson = await secureStoragePostToWS.GetAsync("authInfo");
-                            secureStoragePostToWS.Remove("authInfo");
+                            authJson = await secureStorage.GetAsync("authInfo");
+                            secureStorage.Remove("authInfo");
                             if (authJson != null)
                                 await SecureStorage.SetAsync("authInfo", authJson);
                         }
@@ -432,13 +432,13 @@ namespace RegistroHorario.Conexion
         }
 
         /// <summary>
-        /// Signs in as the worker named by info, with password text, in office mode. Returns false
+        /// Signs in as the worker named by usuario, with password pwd, in office mode. Returns false
         /// when either argument is empty or the server returns no profile. It also returns true
         /// when no credentials are stored.
         /// </summary>
-        public static async Task<bool> SyncOfficeMode(string info, string text)
+        public static async Task<bool> SyncOfficeMode(string usuario, string pwd)
         {
-            if (string.IsNullOrEmpty(info) || string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(usuario) || string.IsNullOrEmpty(pwd))
             {
                 return false;
             }
@@ -457,10 +457,10 @@ namespace RegistroHorario.Conexion
                 var authInfo = JsonConvert.DeserializeObject<AuthAction>(authJson);
                 // IdEmpresa is set aside and sent as 0 for this sign-in. It is put back only if it
                 // was positive, before the credentials are stored again.
-                var auxId = authInfo.IdEmpresa;
+                var savedIdEmpresa = authInfo.IdEmpresa;
                 authInfo.Codigo = "";
-                authInfo.Pwd = text.Trim();
-                authInfo.Usuario = info.Trim();
+                authInfo.Pwd = pwd.Trim();
+                authInfo.Usuario = usuario.Trim();
                 authInfo.Action = "loginOffice";
                 authInfo.IdEmpresa = 0;
 
@@ -506,16 +506,16 @@ namespace RegistroHorario.Conexion
                                     // whole sync.
                                     profile.Users[i].Begin =  DateTime.Parse(profile.Users[i].Datetime);
 
-                                    var userRegistro = profile.Users[i];
+                                    var user = profile.Users[i];
                                     // These records come from the server, so they are marked as
                                     // synced and are not sent again. The RTipo cast assumes
                                     // RegistroTipo and the user's Type share numeric values.
                                     registros.Add(new Registro
                                     {
-                                        Fecha = userRegistro.Begin,
-                                        UserId = userRegistro.IdUsuario,
-                                        RTipo = (RegistroTipo)userRegistro.Type,
-                                        Serial = userRegistro.Serial,
+                                        Fecha = user.Begin,
+                                        UserId = user.IdUsuario,
+                                        RTipo = (RegistroTipo)user.Type,
+                                        Serial = user.Serial,
                                         IsSynced = true,
                                     });
                                 }
@@ -527,9 +527,9 @@ namespace RegistroHorario.Conexion
                             await DBManager.Shared.InsertAllAsync(registros);
                             Console.WriteLine("Todos actualizados");
                         }
-                        if (auxId > 0)
+                        if (savedIdEmpresa > 0)
                         {
-                            authInfo.IdEmpresa = auxId;
+                            authInfo.IdEmpresa = savedIdEmpresa;
                         }
                         AppSettings.SaveProfile(profile);
                         // The credentials are stored with the worker's user and password and an
@@ -700,15 +700,15 @@ namespace RegistroHorario.Conexion
                                 if (!string.IsNullOrEmpty(profile.Users[i].Datetime))
                                 {
                                     profile.Users[i].Begin =  DateTime.Parse(profile.Users[i].Datetime);
-                                    var userRegistro = profile.Users[i];
+                                    var user = profile.Users[i];
                                         // Records are collected during the loop and inserted only
                                         // after all users have been inserted.
                                         registros.Add(new Registro
                                     {
-                                        Fecha = userRegistro.Begin,
-                                        UserId = userRegistro.IdUsuario,
-                                        RTipo = (RegistroTipo)userRegistro.Type,
-                                        Serial = userRegistro.Serial,
+                                        Fecha = user.Begin,
+                                        UserId = user.IdUsuario,
+                                        RTipo = (RegistroTipo)user.Type,
+                                        Serial = user.Serial,
                                         IsSynced = true,
                                     });
                                 }

@@ -14,8 +14,8 @@ namespace RegistroHorario.Helpers
         {
             // Local times are converted to UTC first, and fractions of a millisecond are
             // truncated. For example, 1970-01-01 00:00:01 UTC is written as 1000.
-            long ticks = (long)(((DateTime)value).ToUniversalTime() - _epoch).TotalMilliseconds;
-            writer.WriteRawValue(ticks.ToString());
+            long milliseconds = (long)(((DateTime)value).ToUniversalTime() - _epoch).TotalMilliseconds;
+            writer.WriteRawValue(milliseconds.ToString());
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

@@ -26,8 +26,7 @@ namespace RegistroHorario.Jobs
 
                     if (!notif.EveryDay)
                     {
-                        DayOfWeek day = startNotif.DayOfWeek;
-                        startNotif = GetNextWeekday(startNotif, notif.GetNextDayOfWeek(day));
+                        startNotif = GetNextWeekday(startNotif, notif.GetNextDayOfWeek(startNotif.DayOfWeek));
                     }
 
                     // The day is skipped only when a record that isn't stopped began on the

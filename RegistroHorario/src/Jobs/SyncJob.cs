@@ -74,7 +74,7 @@ namespace RegistroHorario.Jobs
                 foreach (Registro registro in registros)
                 {
                     var uploaded = true;
-                    string photoSource;
+                    string localPath;
 
                     if (!string.IsNullOrEmpty(registro.Foto))
                     {
@@ -82,38 +82,38 @@ namespace RegistroHorario.Jobs
                         // documents folder.
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            photoSource = Path.Combine(FileSystem.CacheDirectory, registro.Foto);
+                            localPath = Path.Combine(FileSystem.CacheDirectory, registro.Foto);
                         }
                         else
-                            photoSource = Path.Combine(AppSettings.DocumentsFolder, registro.Foto);
+                            localPath = Path.Combine(AppSettings.DocumentsFolder, registro.Foto);
 
 
                         // A missing local file is not an error. The upload is skipped and the
                         // record is still posted.
-                        if (File.Exists(photoSource))
+                        if (File.Exists(localPath))
                         {
-                            uploaded = await GCloudHelper.Upload(photoSource, $"{AppSettings.EmpresaId}/{registro.Foto}");
+                            uploaded = await GCloudHelper.Upload(localPath, $"{AppSettings.EmpresaId}/{registro.Foto}");
                             // The local file is deleted only after a successful upload, so a
                             // failed upload is retried on a later run.
                             if (uploaded)
-                                File.Delete(photoSource);
+                                File.Delete(localPath);
                         }
                     }
 
                     if (!string.IsNullOrEmpty(registro.Firma))
                     {
                         if (Device.RuntimePlatform == "WinUI")
-                            photoSource = Path.Combine(Path.GetTempPath(), registro.Firma);
+                            localPath = Path.Combine(Path.GetTempPath(), registro.Firma);
                         else
-                            photoSource = Path.Combine(AppSettings.DocumentsFolder, registro.Firma);
+                            localPath = Path.Combine(AppSettings.DocumentsFolder, registro.Firma);
 
-                        if (File.Exists(photoSource))
+                        if (File.Exists(localPath))
                         {
                             // uploaded stays false when the photo failed, so the record waits for
                             // both files.
-                            uploaded &= await GCloudHelper.Upload(photoSource, $"{AppSettings.EmpresaId}/{registro.Firma}");
+                            uploaded &= await GCloudHelper.Upload(localPath, $"{AppSettings.EmpresaId}/{registro.Firma}");
                             if (uploaded)
-                                File.Delete(photoSource);
+                                File.Delete(localPath);
                         }
                     }
 
