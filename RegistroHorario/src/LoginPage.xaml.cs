@@ -12,9 +12,9 @@ public partial class LoginPage : ContentPage
             InitializeComponent();
             this.BindingContext = viewModel;
             
-        } catch (Exception e_)
+        } catch (Exception ex)
         {
-            var inner_ = e_.InnerException;
+            var inner = ex.InnerException;
         }
         
     }

@@ -409,15 +409,15 @@ namespace RegistroHorario.ViewModels
             {
 
 
-                var incred = await Application.Current.MainPage.DisplayPromptAsync(AppResources.RestrictedAccess, "Paso 1 de 2", AppResources.Acept, AppResources.Cancel, AppResources.User, -1, null, "");
+                var usuario = await Application.Current.MainPage.DisplayPromptAsync(AppResources.RestrictedAccess, "Paso 1 de 2", AppResources.Acept, AppResources.Cancel, AppResources.User, -1, null, "");
 
                 // A cancelled prompt returns null and an empty one returns "". Either one ends the
                 // flow with no message.
-                if (!string.IsNullOrEmpty(incred))
+                if (!string.IsNullOrEmpty(usuario))
                 {
-                    var incredpass = await Application.Current.MainPage.DisplayPromptAsync(AppResources.RestrictedAccess, "Paso 2 de 2", AppResources.Acept, AppResources.Cancel, AppResources.Password, -1, null, "");
+                    var pwd = await Application.Current.MainPage.DisplayPromptAsync(AppResources.RestrictedAccess, "Paso 2 de 2", AppResources.Acept, AppResources.Cancel, AppResources.Password, -1, null, "");
 
-                    if (!string.IsNullOrEmpty(incred) && !string.IsNullOrEmpty(incredpass))
+                    if (!string.IsNullOrEmpty(usuario) && !string.IsNullOrEmpty(pwd))
                     {
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
@@ -436,7 +436,7 @@ namespace RegistroHorario.ViewModels
                         if (Microsoft.Maui.Networking.Connectivity.Current.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
                         {
 
-                            var ok = await Conexion.Conexion.SyncOfficeMode(incred, incredpass);
+                            var ok = await Conexion.Conexion.SyncOfficeMode(usuario, pwd);
 
 
                             if (ok)
@@ -478,9 +478,9 @@ namespace RegistroHorario.ViewModels
                 // credential failure gets its own title and message. Every other failure gets the
                 // generic text.
                 var msg = ex != null && !string.IsNullOrEmpty(ex.Message) && ex.Message == AppResources.CheckCredentials ? AppResources.CheckCredentials : AppResources.ActionNotAvailable;
-                var tit = ex != null && !string.IsNullOrEmpty(ex.Message) && ex.Message == AppResources.CheckCredentials ? AppResources.AccessDenied : AppResources.Configuration;
+                var title = ex != null && !string.IsNullOrEmpty(ex.Message) && ex.Message == AppResources.CheckCredentials ? AppResources.AccessDenied : AppResources.Configuration;
 
-                await Application.Current.MainPage.DisplayAlert(tit, msg, AppResources.Acept);
+                await Application.Current.MainPage.DisplayAlert(title, msg, AppResources.Acept);
             }
 		}
 
@@ -681,29 +681,29 @@ namespace RegistroHorario.ViewModels
                         Serial = Serial.Trim();
 
 
-                        var user2 = GetUserBySerial(users, Serial);
+                        var user = GetUserBySerial(users, Serial);
 
-                        if (user2 != null)
+                        if (user != null)
                         {
                             Console.WriteLine("hola estoy en loginOffice");
-                            Console.WriteLine(user2.State);
+                            Console.WriteLine(user.State);
 
                             // Blocks this pool thread for five seconds. The screen stays busy
                             // meanwhile.
                             Thread.Sleep(5000);
 
 
-                            var state = await DBManager.Shared.GetCurrentLogProfileAsync(user2.State, user2.IdUsuario);
+                            var state = await DBManager.Shared.GetCurrentLogProfileAsync(user.State, user.IdUsuario);
 
 
-                            AppSettings.Usuario = string.IsNullOrEmpty(user2.Nombre) ? "" : user2.Nombre;
+                            AppSettings.Usuario = string.IsNullOrEmpty(user.Nombre) ? "" : user.Nombre;
 
 
                             // CurrentState is kept in the "AppState" store and Profile in the
                             // default store, so code that reads them back must use the same
                             // stores.
-                            Preferences.Set("CurrentState", JsonConvert.SerializeObject(user2.CurrentState) , "AppState");
-                            Preferences.Set("Profile", JsonConvert.SerializeObject(user2));
+                            Preferences.Set("CurrentState", JsonConvert.SerializeObject(user.CurrentState) , "AppState");
+                            Preferences.Set("Profile", JsonConvert.SerializeObject(user));
 
 
 

@@ -128,9 +128,9 @@ namespace RegistroHorario.ViewModels
         public ICommand ActivationTypeChangedCommand { get; private set; }
         public ICommand ToggleModeOfficeCommand { get; private set; }
         /// <summary>
-        /// Set by AskTerms2 just before the scanner opens, so the first scan after accepting terms
-        /// reaches the confirmation even when no id is found. CheckQR resets it, so later scans
-        /// need an id greater than zero.
+        /// Set by AskTermsAndCheckQR just before the scanner opens, so the first scan after
+        /// accepting terms reaches the confirmation even when no id is found. CheckQR resets it, so
+        /// later scans need an id greater than zero.
         /// </summary>
         public bool controlscann = false;
         #endregion
@@ -183,7 +183,7 @@ namespace RegistroHorario.ViewModels
 
             // The QR flow always shows the terms dialog first, then the camera permission request,
             // then the scanner.
-            QrscannerCommand = new Command(async () => { await AskTerms2(); });
+            QrscannerCommand = new Command(async () => { await AskTermsAndCheckQR(); });
             ModeOfficeCommand = new Command(async () =>
             {
                 IsModeOffice = !IsModeOffice;
@@ -208,9 +208,9 @@ namespace RegistroHorario.ViewModels
                     return;
                 #region Activation
                 // Office mode for a scan depends only on "&emp=" appearing in the text, not on the
-                // office toggle. This local hides the property.
-                bool IsModeOffice = firstbarcode.Text.Contains("&emp=");
-                int id = GetIdFromqr(firstbarcode.Text, IsModeOffice);
+                // office toggle.
+                bool isOfficeQr = firstbarcode.Text.Contains("&emp=");
+                int id = GetIdFromqr(firstbarcode.Text, isOfficeQr);
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     //Exit from scanner page
@@ -224,16 +224,16 @@ namespace RegistroHorario.ViewModels
                         controlscann = false;
                         if (await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(AppResources.Information, AppResources.Activebyqr, AppResources.Confirm, AppResources.Cancel))
                         {
-                            if (IsModeOffice)
+                            if (isOfficeQr)
                             {
                                 // A cancelled or empty password prompt skips the login and leaves
                                 // the pushed LoginPage showing.
                                 string pwd = await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayPromptAsync(AppResources.OfficeMode, AppResources.Admin, AppResources.Acept, AppResources.Cancel, AppResources.Password);
                                 if (!string.IsNullOrEmpty(pwd))
-                                    await LoginAsync(id.ToString(), IsModeOffice, pwd);
+                                    await LoginAsync(id.ToString(), isOfficeQr, pwd);
                             }
                             else
-                                await LoginAsync(id.ToString(), IsModeOffice);
+                                await LoginAsync(id.ToString(), isOfficeQr);
                         }
                     }
                     else
@@ -255,7 +255,7 @@ namespace RegistroHorario.ViewModels
         /// while online. Offline, the server call still runs, and a failure there ends in the
         /// connection or activation error.
         /// </summary>
-        private async Task LoginAsync(string id, bool IsModeOffice = false, string pwd = "")
+        private async Task LoginAsync(string id, bool isOfficeQr = false, string pwd = "")
         {
             if (string.IsNullOrWhiteSpace(Pin)) {
                 Device.BeginInvokeOnMainThread(() =>
@@ -268,11 +268,12 @@ namespace RegistroHorario.ViewModels
             }
             else if (!Preferences.Get("terms", false) && Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                // AskTerms2 reopens the scanner after acceptance, so the scan has to be repeated.
+                // AskTermsAndCheckQR reopens the scanner after acceptance, so the scan has to be
+                // repeated.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     IsBusy = false;
-                    AskTerms2();
+                    AskTermsAndCheckQR();
                    
                 });
                 return;
@@ -286,7 +287,7 @@ namespace RegistroHorario.ViewModels
                 // "**". A QR code with "&emp=" always overrides this with loginOffice.
                 string action = (!string.IsNullOrEmpty(Serial) && Serial.Length>1 && Serial[0] == '*' && Serial[1] == '*') ? "subscribeAdmin" : "activar";
 
-                if (IsModeOffice)
+                if (isOfficeQr)
                     action = "loginOffice";
 
                 // Only the "**" branch uses this. For example, "**45" gives "45", which becomes
@@ -800,7 +801,7 @@ namespace RegistroHorario.ViewModels
         /// Returns the id from a QR URL, or 0 when the code is missing, malformed, non-numeric or
         /// not above zero. Any exception, including a missing query part, also yields 0.
         /// </summary>
-        private int GetIdFromqr(string infoqr, bool IsModeOffice)
+        private int GetIdFromqr(string infoqr, bool isOfficeQr)
         {
             try
             {
@@ -815,7 +816,7 @@ namespace RegistroHorario.ViewModels
                     // The first pair must be exactly "app=wta". The second pair, without "id=", is
                     // the id. For example, "?app=wta&id=12" gives 12.
                     string idRaw = (queryParams != null && queryParams.Length > 0 && !string.IsNullOrEmpty(queryParams[0]) && queryParams[0] == "app=wta" &&  !string.IsNullOrEmpty(queryParams[1])) ? queryParams[1].Replace("id=", "") : null;
-                    if (IsModeOffice && !string.IsNullOrEmpty(idRaw ))
+                    if (isOfficeQr && !string.IsNullOrEmpty(idRaw ))
                     {
                         // In office mode the third pair, without "emp=", replaces it. For example,
                         // "?app=wta&id=1&emp=998" gives 998.
@@ -850,7 +851,7 @@ namespace RegistroHorario.ViewModels
             }
         }
 
-        private async Task AskTerms2()
+        private async Task AskTermsAndCheckQR()
         {
             TermsDialog dialog = new TermsDialog();
             await Mopups.Services.MopupService.Instance.PushAsync(dialog);
@@ -965,8 +966,7 @@ namespace RegistroHorario.ViewModels
 
         private User GetUserBySerial(List<User> users, string serial)
         {
-            User user = users.Where(p => (p != null && p.IdDevice > 0 && serial.Length > 2 && p.IdDevice.ToString().Substring(3) == serial.Substring(0, 3) && p.IdUsuario.ToString() == serial.Substring(3))).FirstOrDefault();
-            return user;
+            return users.Where(p => (p != null && p.IdDevice > 0 && serial.Length > 2 && p.IdDevice.ToString().Substring(3) == serial.Substring(0, 3) && p.IdUsuario.ToString() == serial.Substring(3))).FirstOrDefault();
         }
 
     }
