@@ -125,11 +125,10 @@ namespace RegistroHorario
                     {
                         try
                         {
-                            String actionOut = action;
                             if (cancelToken.IsCancellationRequested) return;
                             System.Console.WriteLine("conectar");
 
-                            await Conexion.Conexion.RenewAuth<String>(actionOut);
+                            await Conexion.Conexion.RenewAuth<String>(action);
                         }
                         catch (Exception ex)
                         {
@@ -255,9 +254,9 @@ namespace RegistroHorario
                     // The topic name is built from the company id and the user's PIN, so users who
                     // share both values receive the same pushes. SetTopics does nothing without a
                     // PIN or with notifications turned off.
-                    string pinUser = "wta_" + AppSettings.EmpresaId.ToString() + "_" + AppSettings.Pin;
+                    string topic = "wta_" + AppSettings.EmpresaId.ToString() + "_" + AppSettings.Pin;
 
-                    CrossFirebasePushNotification.Current.SubscribeTopic(pinUser); //Suscribe al usuario a su grupo de empresa
+                    CrossFirebasePushNotification.Current.SubscribeTopic(topic); //Suscribe al usuario a su grupo de empresa
                 });
             }
         }
@@ -346,23 +345,19 @@ namespace RegistroHorario
         {
             // The sync job is registered to need internet access, while the notifications job is
             // registered with no requirements.
-            var jobInfo = new JobInfo(
+            return new JobInfo(
                 "SyncJob",
                 typeof(SyncJob))
             {
                 RequiredInternetAccess = InternetAccess.Any
             };
-
-            return jobInfo;
         }
 
         private JobInfo GetNotificationsJobInfo()
         {
-            var jobInfo = new JobInfo(
+            return new JobInfo(
                 "ScheduleNotificationsJob",
                 typeof(ScheduleNotificationsJob));
-
-            return jobInfo;
         }
 
         protected override void OnSleep()

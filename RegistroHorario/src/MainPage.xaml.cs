@@ -88,32 +88,32 @@ namespace RegistroHorario
                });
           }
 
-          private void SetCameraMode(ConfigPageViewModel arg1, bool arg2)
+          private void SetCameraMode(ConfigPageViewModel sender, bool isFrontCamera)
           {
                var viewmodel = this.BindingContext as MainPageViewModel;
                if (viewmodel != null)
                {
-                    viewmodel.SetCameraMode(arg2);
+                    viewmodel.SetCameraMode(isFrontCamera);
                }
           }
 
-          private void UpdateProfile(LoginOfficePageViewModel arg1, string arg2)
+          private void UpdateProfile(LoginOfficePageViewModel sender, string profileInfo)
           {
-               if (!String.IsNullOrEmpty(arg2))
+               if (!String.IsNullOrEmpty(profileInfo))
                {
                     var viewmodel = this.BindingContext as MainPageViewModel;
-                    viewmodel?.UpdateProfile(arg2);
+                    viewmodel?.UpdateProfile(profileInfo);
                }
           }
-          private void UpdateProfile(LoginPageViewModel arg1, string arg2)
+          private void UpdateProfile(LoginPageViewModel sender, string profileInfo)
           {
-               if (!String.IsNullOrEmpty(arg2))
+               if (!String.IsNullOrEmpty(profileInfo))
                {
                     var viewmodel = this.BindingContext as MainPageViewModel;
-                    viewmodel?.UpdateProfile(arg2);
+                    viewmodel?.UpdateProfile(profileInfo);
                }
           }
-          private void AutoStart(Application arg1, string arg2)
+          private void AutoStart(Application sender, string shortcutAction)
           {
 
                // The flag is cleared before Autostart runs, so one shortcut launch starts at most
@@ -124,7 +124,7 @@ namespace RegistroHorario
                     if (viewmodel != null)
                     {
                          AppSettings.ShortCut = false;
-                         viewmodel.Autostart(arg2);
+                         viewmodel.Autostart(shortcutAction);
                     }
                }
           }
@@ -268,7 +268,7 @@ namespace RegistroHorario
           }
           private async void SiriButton_Clicked(object sender, EventArgs e)
           {
-               var confirm = AppSettings.DisableConfirm;
+               var disableConfirm = AppSettings.DisableConfirm;
                List<string> options = new List<string>();
 
                options.Add(AppResources.NewShortcut);
@@ -279,7 +279,7 @@ namespace RegistroHorario
                }
                // The label shows the opposite of the current setting, and choosing it flips
                // DisableConfirm.
-               var disableOrEnableConfirms = confirm ? AppResources.EnableConfirm : AppResources.DisableConfirm;
+               var disableOrEnableConfirms = disableConfirm ? AppResources.EnableConfirm : AppResources.DisableConfirm;
                options.Add(disableOrEnableConfirms);
 
                var action = await Application.Current.MainPage.DisplayActionSheet(AppResources.SelectOption, AppResources.Cancel, null, options.ToArray());
@@ -321,26 +321,24 @@ namespace RegistroHorario
           }
           private async void EditShortCut()
           {
-               List<string> options = new List<string>();
-               options = DependencyService.Get<ISiri>().GetShortcuts();
-               var action = await Application.Current.MainPage.DisplayActionSheet(AppResources.Information, AppResources.Cancel, null, options.ToArray());
+               List<string> options = DependencyService.Get<ISiri>().GetShortcuts();
+               await Application.Current.MainPage.DisplayActionSheet(AppResources.Information, AppResources.Cancel, null, options.ToArray());
           }
 
           private async void OnLabelTapped(object sender, EventArgs e)
           {
                // Tapping the greeting does nothing unless there are records still pending upload.
                var lista = await DBManager.Shared.GetRegistrosPendingAsync();
-               var send = lista.Any();
-               if (send)
+               if (lista.Any())
                {
                     var userResponse = await Application.Current.MainPage.DisplayAlert(AppResources.Information, AppResources.EventsPending, AppResources.Sync, AppResources.Cancel);
-                    var url = "conectar";
+                    var action = "conectar";
                     try
                     {
                         // Authentication is renewed before the prompt's answer is checked, so it
                         // happens even if the user cancels. Failures are swallowed so the sync is
                         // still attempted.
-                        await Conexion.Conexion.RenewAuth<string>(url);
+                        await Conexion.Conexion.RenewAuth<string>(action);
                     }
                     catch (Exception ex)
                     {

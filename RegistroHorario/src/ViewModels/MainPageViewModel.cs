@@ -411,10 +411,10 @@ public class MainPageViewModel : BaseViewModel
         var pushSubs = CrossFirebasePushNotification.Current.SubscribedTopics;
         if (pushSubs != null)
         {
-            List<string> myList = pushSubs.OrderBy(s => s).ToList();
+            List<string> sortedTopics = pushSubs.OrderBy(s => s).ToList();
             string topics = "";
             var counter = 1;
-            foreach(var topic in myList)
+            foreach(var topic in sortedTopics)
             {
                 if (topic != null)
                 {
@@ -500,11 +500,11 @@ public class MainPageViewModel : BaseViewModel
     private async void DiagnosticAsync()
     {
         var options = new List<string> { AppResources.goSettings, AppResources.OpenLocation };
-        string _townName = await Application.Current.MainPage!.DisplayActionSheet(AppResources.UbicationNotVisible, AppResources.Cancel, null, options.ToArray());
-        if (_townName == AppResources.goSettings)
+        string option = await Application.Current.MainPage!.DisplayActionSheet(AppResources.UbicationNotVisible, AppResources.Cancel, null, options.ToArray());
+        if (option == AppResources.goSettings)
             AppInfo.ShowSettingsUI();
         else
-            if (_townName == AppResources.OpenLocation)
+            if (option == AppResources.OpenLocation)
             {
                 try
                 {
@@ -682,7 +682,7 @@ public class MainPageViewModel : BaseViewModel
             if (location != null)
                 address = await AddressFromLocationAsync(location.Latitude, location.Longitude);
 
-            // Bloque 1: Guardar el registro 
+            // Guardar el registro
             Registro registro = new Registro
             {
                 Fecha = CurrentState.Begin,
