@@ -44,7 +44,7 @@ namespace RegistroHorario.ViewModels
             set
             {
                 // Only execute if the value has actually changed to avoid redundant calls
-                if ((object)value != (object)selectedLog)
+                if (value != selectedLog)
                 {
                     selectedLog = value;
                     System.Console.WriteLine($"SelectedLog set called with value: {value}");
@@ -79,13 +79,13 @@ namespace RegistroHorario.ViewModels
             {
                 // The cutoff keeps today and the seven days before it, eight dates in all. The
                 // pairing below depends on the order these records arrive in.
-                var aux = (await DBManager.Shared.GetRegistrosAsync(false))
+                var registros = (await DBManager.Shared.GetRegistrosAsync(false))
                     .Where(r => r.Fecha.Date >= DateTime.Today.AddDays(-7));
 
-                var registros = new List<Log>();
+                var logs = new List<Log>();
                 Log curLog = null;
 
-                foreach (var r in aux)
+                foreach (var r in registros)
                 {
                     // A new Inicio replaces any shift still open, and that open shift is not
                     // added.
@@ -102,7 +102,7 @@ namespace RegistroHorario.ViewModels
                     {
                         curLog.Fin = r;
                         curLog.ComputePuasas();
-                        registros.Add(curLog);
+                        logs.Add(curLog);
                         curLog = null;
                     }
                     else if (r.RTipo != RegistroTipo.Fin && r.Fecha >= curLog.Inicio.Fecha)
@@ -111,10 +111,10 @@ namespace RegistroHorario.ViewModels
                     }
                 }
                 // A shift with no Fin yet is still listed.
-                if (curLog != null) { curLog.ComputePuasas(); registros.Add(curLog); }
+                if (curLog != null) { curLog.ComputePuasas(); logs.Add(curLog); }
 
                 var list = new List<LogList>();
-                foreach (var log in registros)
+                foreach (var log in logs)
                     list.Add(new LogList { Fecha = log.Fecha, Logs = new List<Log> { log } });
 
                 MainThread.BeginInvokeOnMainThread(() =>

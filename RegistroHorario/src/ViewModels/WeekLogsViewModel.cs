@@ -174,7 +174,7 @@ namespace RegistroHorario.ViewModels
                         BackgroundColor = SKColor.Parse("#1D3C24"),
                         ValueLabelOrientation = Orientation.Vertical,
                         MaxValue = (float)(notificationSettings?.TotalTime.TotalHours ?? 8),
-                        LabelTextSize = (float)((Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS) ? 15 : 20),
+                        LabelTextSize = (Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS) ? 15 : 20,
                         Margin = 10,
                     };
                     IsBusy = false;
@@ -263,7 +263,7 @@ namespace RegistroHorario.ViewModels
                 {
                     // Sunday (0) is mapped to 7 so the list runs Monday first. The same weekday
                     // from two different weeks sorts by date, next to each other.
-                    Logs = group.OrderBy(l => ((int)l.Fecha.DayOfWeek == 0 ? 7 : (int)l.Fecha.DayOfWeek)).ThenBy(l => l.Fecha).ToList();
+                    Logs = group.OrderBy(l => (l.Fecha.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)l.Fecha.DayOfWeek)).ThenBy(l => l.Fecha).ToList();
                     IsBusy = false;
                 });
             }

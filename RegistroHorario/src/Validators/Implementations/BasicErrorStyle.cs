@@ -48,7 +48,7 @@ namespace RegistroHorario.Validators.Implementations
                 var viewIdInString = view.Id.ToString();
                 if (maybeLabel.StyleId == viewIdInString)
                 {
-                    (maybeLabel as View).IsVisible = false;
+                    maybeLabel.IsVisible = false;
                 }
             }
         }
