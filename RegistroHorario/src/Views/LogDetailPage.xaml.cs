@@ -50,8 +50,8 @@ public partial class LogDetailPage : ContentPage
                             try
                             {
                                 // A signature takes precedence over a photo when both are set.
-                                string urlFoto = !String.IsNullOrEmpty(registro.Firma) ? registro.Firma : registro.Foto;
-                                await GCloudHelper.GetAdjunto(AppSettings.EmpresaId.ToString(), urlFoto);
+                                string adjunto = !String.IsNullOrEmpty(registro.Firma) ? registro.Firma : registro.Foto;
+                                await GCloudHelper.GetAdjunto(AppSettings.EmpresaId.ToString(), adjunto);
                             }
                             catch (Exception ex)
                             {

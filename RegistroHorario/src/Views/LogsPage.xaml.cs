@@ -28,7 +28,7 @@ public partial class LogsPage : ContentPage
         MessagingCenter.Unsubscribe<Application>(this, AppSettings.ReloadRegistrosMessage);
     }
 
-    void Reload(Application obj)
+    void Reload(Application sender)
     {
         if (BindingContext is ViewModels.LogsViewModel model)
             Task.Run(model.LoadLogs);

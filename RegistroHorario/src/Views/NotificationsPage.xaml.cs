@@ -60,7 +60,7 @@ public partial class NotificationsPage : ContentPage {
     /// async void so it can be the MessagingCenter callback; exceptions from storage are swallowed
     /// by the empty catch, and the list is still refreshed afterwards.
     /// </summary>
-    public async void AddMessage(App arg1, FirebaseNotification message) {
+    public async void AddMessage(App sender, FirebaseNotification message) {
         if (message != null) {
             try {
                 Boolean InsertedMessage = false;

@@ -48,7 +48,7 @@ public partial class WeekLogsPage : ContentPage
     /// This runs for each reload message while the page is shown and repeats the loads from
     /// OnAppearing.
     /// </summary>
-    void Reload(Application obj)
+    void Reload(Application sender)
     {
         if (BindingContext is ViewModels.WeekLogsViewModel viewModel)
         {

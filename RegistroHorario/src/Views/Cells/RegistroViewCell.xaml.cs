@@ -41,8 +41,7 @@ public partial class RegistroViewCell : ViewCell
         // A context that is not a Registro, including null, leaves the previous text in place.
         if(BindingContext is Registro registro)
         {
-            string textTipoRegistro = ObtenerTextoTipoRegistro(registro.RTipo);
-            TipoLabel.Text = textTipoRegistro;
+            TipoLabel.Text = ObtenerTextoTipoRegistro(registro.RTipo);
         }
         
     }

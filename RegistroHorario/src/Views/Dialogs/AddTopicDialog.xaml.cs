@@ -85,10 +85,10 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
                     }
                     // The whole trimmed serial, "**" prefix included, is sent as Codigo; only the
                     // part after "**" becomes the topic id.
-                    var r = await Conexion.Conexion.PostToWS(new AuthAction { Action = "subscribeAdmin", Empresa = Empresa.Trim(), Codigo = Serial.Trim(), Pin = AppSettings.Pin, Version = AppInfo.VersionString, Sistema = $"{DeviceInfo.Platform} - {DeviceInfo.Model}" });
+                    var response = await Conexion.Conexion.PostToWS(new AuthAction { Action = "subscribeAdmin", Empresa = Empresa.Trim(), Codigo = Serial.Trim(), Pin = AppSettings.Pin, Version = AppInfo.VersionString, Sistema = $"{DeviceInfo.Platform} - {DeviceInfo.Model}" });
                     // Any response containing "error" in any letter case counts as rejection, as
                     // does a null response.
-                    if (r != null && r.ToLower()?.Contains("error") == false)
+                    if (response != null && response.ToLower()?.Contains("error") == false)
                     {
                         // A bare "**" passes the server check but yields no id, so no topic is
                         // subscribed and the dialog stays open.
@@ -134,9 +134,9 @@ public partial class AddTopicDialog : Mopups.Pages.PopupPage
             _ = Task.Run(async () =>
             {
                 // With id "42" and Pin "1234" the topic is "wta_42_1234".
-                var id = $"wta_{empresaId}_{AppSettings.Pin}";
+                var topic = $"wta_{empresaId}_{AppSettings.Pin}";
                 MainThread.BeginInvokeOnMainThread(() => DisplayAlert(AppResources.Information, "Topic agregado correctamente", AppResources.Acept));
-                CrossFirebasePushNotification.Current.SubscribeTopic(id);
+                CrossFirebasePushNotification.Current.SubscribeTopic(topic);
             });
         }
     }

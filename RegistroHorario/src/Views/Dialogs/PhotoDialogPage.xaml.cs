@@ -22,12 +22,12 @@ public partial class PhotoDialogPage
     private bool canExecute;
     private string photo;
 
-    public static BindableProperty PositiveTextProperty = BindableProperty.Create("PositiveText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay, null, null, null, null, null);
-    public static BindableProperty NegativeTextProperty = BindableProperty.Create("NegativeText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay, null, null, null, null, null);
-    public static BindableProperty MessageTextProperty = BindableProperty.Create("MessageText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay, null, null, null, null, null);
-    public static BindableProperty TitleTextProperty = BindableProperty.Create("TitleText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay, null, null, null, null, null);
-    public static BindableProperty PlaceHolderProperty = BindableProperty.Create("PlaceHolder", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay, null, null, null, null, null);
-    public static BindableProperty CameraSelectedProperty = BindableProperty.Create("CameraSelected", typeof(bool), typeof(PhotoDialogPage), null, BindingMode.TwoWay, null, null, null, null, null);
+    public static BindableProperty PositiveTextProperty = BindableProperty.Create("PositiveText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay);
+    public static BindableProperty NegativeTextProperty = BindableProperty.Create("NegativeText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay);
+    public static BindableProperty MessageTextProperty = BindableProperty.Create("MessageText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay);
+    public static BindableProperty TitleTextProperty = BindableProperty.Create("TitleText", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay);
+    public static BindableProperty PlaceHolderProperty = BindableProperty.Create("PlaceHolder", typeof(string), typeof(PhotoDialogPage), default(string), BindingMode.TwoWay);
+    public static BindableProperty CameraSelectedProperty = BindableProperty.Create("CameraSelected", typeof(bool), typeof(PhotoDialogPage), null, BindingMode.TwoWay);
     public string PositiveText
     {
         get => (string)GetValue(PositiveTextProperty);
@@ -116,8 +116,7 @@ public partial class PhotoDialogPage
                 }
 
                 // Si se toma la foto correctamente, establecer la imagen
-                FileResult photoAndroid2 = photoAndroid;
-                string fileName = photoAndroid2.FileName = $"foto_{AppSettings.UserId}_{DateTime.Now.Ticks}.jpg";
+                string fileName = photoAndroid.FileName = $"foto_{AppSettings.UserId}_{DateTime.Now.Ticks}.jpg";
                 var newFile = Path.Combine(FileSystem.CacheDirectory, photoAndroid.FileName);
                 // On Android photo holds the camera's full path, not a bare name. Path.Combine
                 // returns a rooted second argument unchanged, so OnCancel's delete still resolves
@@ -182,8 +181,7 @@ public partial class PhotoDialogPage
                 {
                     try
                     {
-                        string destination = "";
-                        destination = Path.Combine(AppSettings.DocumentsFolder, fileName);
+                        string destination = Path.Combine(AppSettings.DocumentsFolder, fileName);
                         // A retake deletes the earlier file first, so only the latest capture is
                         // left in the documents folder; on this path photo holds a bare file name
                         // relative to that folder.

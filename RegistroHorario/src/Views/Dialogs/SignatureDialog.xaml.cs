@@ -105,15 +105,15 @@ public partial class SignatureDialog : PopupPage
 	/// </summary>
 	private async void OnOK(object obj)
 	{
-		bool emptyPoints = false;
+		bool hasLines = false;
 
 		// The buttons are disabled before any await so a repeated tap cannot start a second save
 		// while the image is rendered.
 		CanExecute(false);
 
-		if (Lines != null) emptyPoints = CheckEmptyPoints(Lines);
+		if (Lines != null) hasLines = CheckEmptyPoints(Lines);
 
-		if (Lines.Any() & emptyPoints)
+		if (Lines.Any() & hasLines)
 		{
 			IsBusy = true;
 			string fileName = $"firma_{AppSettings.UserId}_{DateTime.Now.Ticks}.png";
@@ -156,8 +156,7 @@ public partial class SignatureDialog : PopupPage
 		var signaturesize = new Size(300, 200);
 		// A null brush leaves the background to the toolkit's default.
 		Brush signatureColor = null;
-		var imageStream = await DrawingView.GetImageStream(Lines, signaturesize, signatureColor, default);
-		return imageStream;
+		return await DrawingView.GetImageStream(Lines, signaturesize, signatureColor, default);
 	}
 
 	private bool CheckEmptyPoints(IEnumerable<IDrawingLine> lines)
