@@ -23,8 +23,6 @@ namespace RegistroHorario.Andrid
         public override void OnCreate()
         {
             base.OnCreate();            
-            // The SDK version is read but not used.
-            int version = (int)Android.OS.Build.VERSION.SdkInt;
         }
         
         /// <summary>

@@ -46,19 +46,19 @@ namespace RegistroHorario.Andrid.Services
                 }
                 else
                 {
-                    int chunkCount = 0;
-                    int writeCount = 0;
+                    int bytesRead = 0;
+                    int bytesWritten = 0;
                     using (var fileOutputStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write))
                     {
                         byte[] buffer = new byte[2 * 1024 * 1024];
                         int percent = 0;
-                        while ((chunkCount = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                        while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            writeCount += chunkCount;
-                            fileOutputStream.Write(buffer, 0, chunkCount);
+                            bytesWritten += bytesRead;
+                            fileOutputStream.Write(buffer, 0, bytesRead);
                             // Example: 3 MB written of a 12 MB file gives 25. The value never goes
                             // down and is not reported anywhere.
-                            int percentTemp = (int)((double)writeCount / fileLength * 100.0);
+                            int percentTemp = (int)((double)bytesWritten / fileLength * 100.0);
                             if (percentTemp > percent)
                             {
                                 percent = percentTemp;
@@ -93,33 +93,31 @@ namespace RegistroHorario.Andrid.Services
             //decode image
             if (path == null || path.Equals("") || !System.IO.File.Exists(path))
                 return null;
-            byte[] data2 = System.IO.File.ReadAllBytes(path);
-            BitmapFactory.Options options2 = new BitmapFactory.Options();
+            byte[] data = System.IO.File.ReadAllBytes(path);
+            BitmapFactory.Options options = new BitmapFactory.Options();
             // A mutable bitmap is needed for SetPixel to change pixels in place.
-            options2.InMutable = true;
-            Bitmap bitmap2 = BitmapFactory.DecodeByteArray(data2, 0, data2.Length, options2);
+            options.InMutable = true;
+            Bitmap bitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length, options);
             //get size of image
-            int picHeight = bitmap2.Width;
-            // The names are swapped: picHeight holds the width, so i runs over x and j over y,
-            // which matches GetPixel(x, y).
-            int picWidth = bitmap2.Height;
+            int picWidth = bitmap.Width;
+            int picHeight = bitmap.Height;
 
             //iterate image
-            for (int i = 0; i < picHeight; i++)
+            for (int i = 0; i < picWidth; i++)
             {
-                for (int j = 0; j < picWidth; j++)
+                for (int j = 0; j < picHeight; j++)
                 {
                     Android.Graphics.Color outputColor = Android.Graphics.Color.White;
                     //if pixel in current position is transparent than add white color to that position else leave it as it is                        
-                    if (bitmap2.GetPixel(i, j) == (int)Android.Graphics.Color.Transparent)
-                        bitmap2.SetPixel(i, j, outputColor);
+                    if (bitmap.GetPixel(i, j) == (int)Android.Graphics.Color.Transparent)
+                        bitmap.SetPixel(i, j, outputColor);
                 }
             }
             //save bitmap to new stream
-            var stream2 = new MemoryStream();
+            var stream = new MemoryStream();
             // PNG is lossless, so the quality value of 100 has no effect on the output.
-            bitmap2.Compress(Bitmap.CompressFormat.Png, 100, stream2);
-            return stream2;
+            bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+            return stream;
         }
 
 
@@ -194,8 +192,8 @@ namespace RegistroHorario.Andrid.Services
             return Task.Run(() =>
             {
                 // Looks in the public Downloads folder; the file does not have to exist.
-                var externalFilesDir = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads);
-                var filePath = System.IO.Path.Combine(externalFilesDir.AbsolutePath, fileName);
+                var downloadsDir = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads);
+                var filePath = System.IO.Path.Combine(downloadsDir.AbsolutePath, fileName);
                 return filePath;
             });
         }
@@ -264,7 +262,7 @@ namespace RegistroHorario.Andrid.Services
             base.OnCreate(savedInstanceState);
 
             // Runtime permissions start at API 23, so only older versions start the picker at once.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 StartPicker();
                 return;
@@ -345,15 +343,15 @@ namespace RegistroHorario.Andrid.Services
 
             try
             {
-                var _uri = data.Data;
-                string filePath = IOUtil.GetPath(ApplicationContext, _uri);
+                var uri = data.Data;
+                string filePath = IOUtil.GetPath(ApplicationContext, uri);
                 if (string.IsNullOrEmpty(filePath))
                 {
                     // When no file path resolves, media-store URIs are kept as URI strings and
                     // others fall back to the URI path.
-                    filePath = IOUtil.IsMediaStore(_uri.Scheme) ? _uri.ToString() : _uri.Path;
+                    filePath = IOUtil.IsMediaStore(uri.Scheme) ? uri.ToString() : uri.Path;
                 }
-                string fileName = IOUtil.GetFileName(ApplicationContext, _uri);
+                string fileName = IOUtil.GetFileName(ApplicationContext, uri);
 
                 // A path that cannot be read directly is copied to a temp file off the UI thread.
                 // The event is raised back on the main thread.
@@ -361,7 +359,7 @@ namespace RegistroHorario.Andrid.Services
                 {
                     Task.Run(() =>
                     {
-                        filePath = IOUtil.SaveUriToTemps(ApplicationContext, _uri, fileName);
+                        filePath = IOUtil.SaveUriToTemps(ApplicationContext, uri, fileName);
 
                         if (string.IsNullOrEmpty(filePath) || !System.IO.File.Exists(filePath))
                         {
